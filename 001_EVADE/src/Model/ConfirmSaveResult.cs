@@ -1,0 +1,12 @@
+namespace EVADE.Model
+{
+    /// <summary>
+    /// Answer to a save prompt. Cancel is a third choice besides Yes and No.
+    /// </summary>
+    enum ConfirmSaveResult
+    {
+        Yes,
+        No,
+        Cancel
+    }
+}

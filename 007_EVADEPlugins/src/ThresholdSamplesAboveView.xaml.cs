@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EVADE.Plugins
+{
+    /// <summary>
+    /// Interaction logic for ThresholdSamplesAboveView.xaml
+    /// </summary>
+    public partial class ThresholdSamplesAbove_View : UserControl
+    {
+        public ThresholdSamplesAbove_View()
+        {
+            // Creates the threshold box that Calculate reads; it must run first.
+            InitializeComponent();
+        }
+    }
+}
