@@ -64,6 +64,8 @@ namespace EVADE.Plugins
 					}
 				}
 			}
+			// A period still above at the last point ends there, as the first point pairs with itself.
+			if (thresholdStart != null) { timeFragments.Add(dataArray.Last().X - thresholdStart.Value); }
 
 			// Fragment lengths are X differences, read as seconds.
 			var sumFragments = TimeSpan.FromSeconds(timeFragments.Sum());

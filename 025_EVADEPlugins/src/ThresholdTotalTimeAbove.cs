@@ -7,7 +7,7 @@ using System.Windows;
 namespace EVADE.Plugins
 {
     [Export(typeof(IAnalyzer))]
-    public class ThresholdTotalTimeAbove : IAnalyzer
+    public class ThresholdAverageTimeAbove : IAnalyzer
     {
         private ThresholdAverageTimeAbove_View _view = new ThresholdAverageTimeAbove_View();
 
@@ -64,6 +64,10 @@ namespace EVADE.Plugins
                         start = null;
                     }
                 }
+            }
+            // A period still above at the last point ends there, as the first point is its own midpoint.
+            if (start.HasValue) {
+                times.Add(sortedData.Last().X - start.Value);
             }
 
             // X differences are taken as seconds.

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace EVADE.Plugins
+{
+    public partial class DerivativeView : UserControl
+    {
+        public DerivativeView()
+        {
+            InitializeComponent();
+        }
+    }
+}
