@@ -106,8 +106,7 @@ namespace EVADE.Plugins
 
             var rowFileData = new FileVals();
             rowFileData.Point = intDataNum;
-            // Seconds assumes a fixed step of count times LogPeriod. LogPeriod is never assigned
-            // in this class, so it stays 0.
+            // Seconds assumes a fixed step of count times LogPeriod.
             rowFileData.Seconds = _arlReadings.Count * LogPeriod;
 
             var strReading = strValues[2];
@@ -153,6 +152,7 @@ namespace EVADE.Plugins
 
                             // For example, "02:30" gives 2*60 + 30 = 150 seconds.
                             details.LogInterval = (intMin * 60) + intSec;
+                            LogPeriod = details.LogInterval;
                         }
 
                         break;
@@ -224,6 +224,7 @@ namespace EVADE.Plugins
                             var strValuesNext = strNextGoodLine.Split(',');
                             intPointCounter++;
                             ProcessReadingLineAM510(strValuesNext, intPointCounter);
+                            strLastGood = strNextGoodLine;
                         }
                         else
                         {

@@ -161,10 +161,9 @@ namespace EVADE.Plugins
                 using (System.IO.StreamReader arrmReader = new System.IO.StreamReader(arrm))
                 {
                     // The first line is read before the loop, and the loop stops at the first
-                    // empty line or once the reader reaches end of stream, so the final line of
-                    // the file is never added.
+                    // empty line or at the end of the file.
                     string readLine = arrmReader.ReadLine()?.Trim();
-                    while (!string.IsNullOrEmpty(readLine) && !arrmReader.EndOfStream)
+                    while (!string.IsNullOrEmpty(readLine))
                     {
                         if (readLine?.Split(',').Length == 4)
                         {

@@ -341,6 +341,7 @@ namespace EVADE.Plugins.Importer.PDR1000
             logPeriod = dtvResults.LogInterval;
             _strDate = dtvResults.StartDate;
             _intReadings = dtvResults.PointCount;
+            _units = dtvResults.Units;
         }
     }
 }
