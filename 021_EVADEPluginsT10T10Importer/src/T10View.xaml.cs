@@ -9,16 +9,19 @@ namespace EVADE.Plugins.T10.T10Importer
 {
     public partial class T10View : UserControl
     {
-        public System.IO.Ports.SerialPort tTenPort;
+        public System.IO.Ports.SerialPort tTenPort = new System.IO.Ports.SerialPort { BaudRate = 9600, DataBits = 7, Parity = System.IO.Ports.Parity.Even, StopBits = System.IO.Ports.StopBits.One };
         public bool isLogging;
-        public string savePath;
+        public string savePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
         public System.Windows.Forms.DataVisualization.Charting.Chart lxChart;
         public LogFileDetails lxFileDetails;
 
         public T10View()
         {
             InitializeComponent();
-
+            lxChart = LxChart;
+            lxChart.ChartAreas.Add("chartAreaLx");
+            lxChart.Series.Add("seriesLx");
+            ButtonVisibility(1);
         }
 
         private void ConnectButton_Click(object sender, RoutedEventArgs e)
@@ -173,7 +176,7 @@ namespace EVADE.Plugins.T10.T10Importer
                             // The file is written inside the dispatcher callback, so every write
                             // happens on the UI thread in poll order; AutoFlush keeps lines on
                             // disk if logging stops abruptly.
-                            lxFile.WriteLine(Convert.ToString(timeReadSpan) + "," + lxData);
+                            lxFile.WriteLine(timeRead + "," + lxData);
                             try
                             {
                                 lxChart.Series["seriesLx"].Points.AddXY((timeRel / 1000), numData);
@@ -415,6 +418,7 @@ namespace EVADE.Plugins.T10.T10Importer
             {
                 await Task.Run(() =>
                 {
+                    lxFileDetails = new LogFileDetails();
                     lxFileDetails.Name = importFile.FileName;
                     lxFileDetails.Data = new System.Collections.Generic.List<DataPoint>();
                     lxFileDetails.Units = "lx";
