@@ -7,6 +7,10 @@ namespace EVADE.Model
     {
         Yes,
         No,
-        Cancel
+        Cancel,
+        /// <summary>
+        /// The answer Yes, read as "save first".
+        /// </summary>
+        Save = Yes
     }
 }
