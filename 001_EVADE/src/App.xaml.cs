@@ -21,12 +21,13 @@ namespace EVADE
     public partial class App : Application
     {
         /// <summary>
-        /// Plugins are composed in the constructor, which runs before the StartupUri window is
-        /// created.
+        /// Plugins are composed and the services set up in the constructor, which runs before the
+        /// StartupUri window is created.
         /// </summary>
         public App()
         {
             this.InitializePlugins();
+            ViewModelLocator.ConfigureServices();
         }
 
         /// <summary>

@@ -139,7 +139,7 @@ namespace EVADE
                 v.Segments.Add(vs);
 
                 // Duration is only set when a recipient of GetVideoLength invokes this callback.
-                NotificationMessageWithCallback<String> m = new NotificationMessageWithCallback<String>(vs.FileLocation, Messages.GetVideoLength, (length) =>
+                NotificationMessageWithCallback<String> m = new NotificationMessageWithCallback<String>(vs.FileLocation, Messages.GetVideoLength, (TimeSpan length) =>
                 {
                     vs.Duration = length;
                 });

@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Reflection;
 using EVADE.Messaging;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace EVADE.ViewModel
 {

@@ -665,7 +665,7 @@ namespace EVADE.ViewModel
             ActiveWindow = WindowViewModels.ElementAt(activeIndex);
         }
 
-        private DateTime? getAcquisitionDate()
+        public DateTime? getAcquisitionDate()
         {
             DateTime? res = null;
 

@@ -103,7 +103,8 @@ namespace EVADE.Views
             // If the dialog was closed without a choice, the setting stays null and
             // GetValueOrDefault turns metrics off.
             Metrics.MetricsEnabled = Properties.Settings.Default.MetricsEnabled.GetValueOrDefault();
-            Metrics.BeginSession();
+            var mainViewModel = Ioc.Default.GetService<MainViewModel>();
+            Metrics.BeginSession(mainViewModel.UserId, mainViewModel.SessionId.ToString(), mainViewModel.getAcquisitionDate());
         }
 
         private void UnHandledException(object sender, UnhandledExceptionEventArgs e)

@@ -158,7 +158,7 @@ namespace EVADE.Views
                     // callback never runs, it is never cleared.
                     busyIndicator.IsBusy = true;
                     var openFileMessage = new NotificationMessageWithCallback<string>(fileName, Messages.GetVideoLength,
-                        (length) =>
+                        (TimeSpan length) =>
                         {
                             // The callback captures fileName, so the reported details always refer
                             // to the file chosen here.

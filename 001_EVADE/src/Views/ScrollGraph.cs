@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Windows.Threading;
 
 using EVADE.Model;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace EVADE.Views
 {
