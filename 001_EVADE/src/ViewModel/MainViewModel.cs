@@ -1225,6 +1225,7 @@ namespace EVADE.ViewModel
         {
             CurrentProject = new Project();
             CurrentProjectFileName = "";
+            IsDirty = false;
 
             PlaybackViewModel.Pause();
             PlaybackViewModel.ElapsedTime = TimeSpan.Zero;
@@ -1489,6 +1490,8 @@ namespace EVADE.ViewModel
                 {
                     SetBusy("Packing project... This could take a while depending on the size of the files.");
                     Metrics.TrackPackageCreated();
+                    // Packing saves and reloads a copy of the project, which is no edit of this one.
+                    var isDirty = IsDirty;
 
                     // Compress the project
                     try
@@ -1504,6 +1507,7 @@ namespace EVADE.ViewModel
                     }
                     finally
                     {
+                        IsDirty = isDirty;
                         ClearBusy();
                     }
                 })));
