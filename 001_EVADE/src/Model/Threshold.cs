@@ -11,14 +11,14 @@ namespace EVADE.Model
     public class Threshold
     {
         [XmlIgnore]
-        public Color Color { get; set; }
+        public Color Color
+        {
+            get => (Color)ColorConverter.ConvertFromString(ColorValue);
+            set => ColorValue = value.ToString();
+        }
 
         [XmlElement("Color")]
-        public string ColorValue
-        {
-            get => Color.ToString();
-            set => Color = (Color)ColorConverter.ConvertFromString(value);
-        }
+        public string ColorValue { get; set; }
 
         [XmlIgnore]
         public LogChannel Channel { get; set; }
