@@ -47,8 +47,8 @@ public class ProjectEditorViewModel : WindowViewModel
     private double Zoom => MainViewModel.CurrentProject.EditorZoom;
 
     /// <summary>
-    /// Asks the view for a file for the channel, a log through the importers of the channel's
-    /// data type or a video, and adds it as a segment after the channel's last one.
+    /// Asks the view for a file through the importers (for a log, those of the channel's data
+    /// type) and adds it to the channel as a segment after its last one.
     /// </summary>
     public void AddSegment(Channel channel)
     {
@@ -70,7 +70,8 @@ public class ProjectEditorViewModel : WindowViewModel
         }
         else if (channel is VideoChannel)
         {
-            Messenger.Send(new NotificationMessageWithCallback(Messages.AddVideoFileToChannel, new Action<VideoFileDetails>(details =>
+            // The view offers the video importers, as it offers the log importers for a log.
+            Messenger.Send(new NotificationMessageWithCallback(Messages.AddVideoFileToChannelWithPlugin, new Action<VideoFileDetails>(details =>
             {
                 channel.Segments.Add(new VideoSegment
                 {
