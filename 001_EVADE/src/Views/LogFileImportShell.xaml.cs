@@ -15,6 +15,8 @@ public partial class LogFileImportShell : Window
     public LogFileImportShell()
     {
         InitializeComponent();
+        // An importer's view is one shared instance, so the closed window lets go of it for the next.
+        Closed += (sender, args) => importerView.Content = null;
         // Plain string messages close the window. Notifications carry the details of the file to
         // import.
         Messenger.Register<LogFileImportShell, NotificationMessage<LogFileDetails>>(this,

@@ -25,6 +25,8 @@ namespace EVADE.Views
             importer.ItemsSource = AllImporters.OrderBy(o => o.ImporterName);
             // OK stays off until an importer is picked, since OK_Click reads the selection.
             btnOk.IsEnabled = false;
+            // An importer's view is one shared instance, so the closed window lets go of it for the next.
+            Closed += (sender, args) => importerView.Content = null;
         }
 
         /// <summary>
