@@ -23,6 +23,8 @@ namespace EVADE.Views
             });
 
             this.Unloaded += AddAnalysis_Unloaded;
+            // An analyzer's view is one shared instance, so the closed window lets go of it for the next.
+            this.Closed += (sender, args) => analyzerView.Content = null;
         }
 
         /// <summary>
