@@ -410,6 +410,12 @@ namespace EVADE.Views
             }
         }
 
+        private void addChannel_Click(object sender, RoutedEventArgs e)
+        {
+            // No channel: the channel editor starts a new one, which then asks for its first file.
+            Messenger.Send(new NotificationMessage<Channel>(null, Messages.OpenChannelEditor));
+        }
+
         private void plugins_click(object sender, RoutedEventArgs e)
         {
             var path = ((App)Application.Current).PluginPath;
