@@ -25,6 +25,7 @@ public class EvadeObservableRecipient : ObservableRecipient, INotifyDataErrorInf
     {
         Validator = new ValidationHelper();
         DataErrorInfoAdapter = new NotifyDataErrorInfoAdapter(Validator);
+        DataErrorInfoAdapter.ErrorsChanged += (o, e) => ErrorsChanged?.Invoke(this, e);
         Validator.ResultChanged += (o, e) =>
         {
             var target = e.Target as string;
