@@ -77,6 +77,9 @@ public class LogChannelAnalysisViewModel : WindowViewModel
         };
         Messenger.Send(new NotificationMessageWithCallback<DialogParameters>(dp, Messages.Confirm, () =>
         {
+            // Closes the derived chart of an analysis whose value is a list of points.
+            if (SelectedAnalysis != null)
+                Messenger.Send(new NotificationMessage<Analysis>(SelectedAnalysis, Messages.DerivedAnalysisRemoved));
             (LogChannelViewModel.Channel as LogChannel).Analyses.Remove(SelectedAnalysis);
             // Clears the selection after removal so the deleted analysis is not shown as selected.
             SelectedAnalysis = null;
