@@ -76,7 +76,8 @@ public class BookmarkGenerationViewModel : EvadeObservableRecipient
         // derived window. With neither, data stays empty and no bookmarks are made.
         if (channel.Segments.Any())
         {
-            data = channel.Segments.OfType<LogSegment>().SelectMany(s => s.Data).OrderByDescending(o => o.Y).ToList();
+            // X is moved from the segment's start to the project's, where bookmarks are placed.
+            data = channel.Segments.OfType<LogSegment>().SelectMany(s => s.Data.Select(p => new DataPoint(p.X + s.Offset.TotalSeconds, p.Y))).OrderByDescending(o => o.Y).ToList();
             channelName = channel.ChannelName;
         }
         else
