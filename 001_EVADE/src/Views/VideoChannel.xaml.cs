@@ -185,6 +185,8 @@ namespace EVADE.Views
         {
             if (message.Notification == Messages.Play)
             {
+                // Kept even where this channel has no video, so a segment reached later plays.
+                _isPlaying = true;
                 var offset = GetVideoOffset((PlaybackViewModel)message.Sender);
 
                 if (!offset.HasValue)
@@ -195,13 +197,15 @@ namespace EVADE.Views
 
                 // Video time is timeline time minus the segment offset, e.g. 30 s - 5 s = 25 s.
                 SetVideoPosition(message.Content - offset.Value);
-                _isPlaying = true;
                 video.Play();
                 return;
             }
 
             if (message.Notification == Messages.Pause)
             {
+                // Pausing before seeking leaves the paused frame at the target time.
+                _isPlaying = false;
+                video.Pause();
                 var offset = GetVideoOffset((PlaybackViewModel)message.Sender);
 
                 if (!offset.HasValue)
@@ -210,9 +214,6 @@ namespace EVADE.Views
                     return;
                 }
 
-                // Pausing before seeking leaves the paused frame at the target time.
-                _isPlaying = false;
-                video.Pause();
                 SetVideoPosition(message.Content - offset.Value);
             }
         }
