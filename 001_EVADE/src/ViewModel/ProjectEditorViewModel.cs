@@ -139,10 +139,16 @@ public class ProjectEditorViewModel : WindowViewModel
     }
 
     /// <summary>
-    /// Zooms out while the editor still has to scroll, until the whole project is in view.
+    /// Zooms in until the editor has to scroll, then out until the whole project is in view, so
+    /// the project fills the editor's width.
     /// </summary>
     private void ZoomFit()
     {
+        while (MainViewModel.CurrentProject.TotalDuration > TimeSpan.Zero && ZoomIncreaseCommand.CanExecute(null) && !CanProjectEditorScroll())
+        {
+            SetZoom(Zoom * ZoomFactor);
+        }
+
         while (ZoomDecreaseCommand.CanExecute(null) && CanProjectEditorScroll())
         {
             SetZoom(Zoom / ZoomFactor);
