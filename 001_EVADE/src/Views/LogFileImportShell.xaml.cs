@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using EVADE.Messaging;
 using EVADE.Plugins;
+using System.Linq;
 using System.Windows;
 
 namespace EVADE.Views;
@@ -15,6 +16,11 @@ public partial class LogFileImportShell : Window
     public LogFileImportShell()
     {
         InitializeComponent();
+        // The import view model is shared: an importer kept from a channel of another data type
+        // is not offered for this one.
+        var viewModel = (ViewModel.LogFileImportViewModel)DataContext;
+        if (viewModel.SelectedImporter != null && !viewModel.AvailableImporters.Contains(viewModel.SelectedImporter))
+            viewModel.SelectedImporter = null;
         // An importer's view is one shared instance, so the closed window lets go of it for the next.
         Closed += (sender, args) => importerView.Content = null;
         // Plain string messages close the window. Notifications carry the details of the file to
