@@ -15,5 +15,8 @@ namespace EVADE.Plugins
             X = x;
             Y = y;
         }
+
+        // Shown where a point is an analysis result, such as Min or Max: the value and its time.
+        public override string ToString() => Y + " at " + System.TimeSpan.FromSeconds(X);
     }
 }
