@@ -276,11 +276,17 @@ namespace EVADE.ViewModel
                         lastUpdate = DateTime.Now;
 
                     var difference = DateTime.Now - lastUpdate;
+                    var previousTime = ElapsedTime;
                     // The clock advances by measured wall time, not by the timer interval, so late
                     // ticks don't make playback drift. For example, a tick 31.6 ms after the last
                     // one adds 32 ms.
                     ElapsedTime += new TimeSpan(0, 0, 0, 0, Convert.ToInt32(difference.TotalMilliseconds));
                     lastUpdate = DateTime.Now;
+
+                    // A video whose segment starts during this tick is synced, so it shows and
+                    // plays from the matching position.
+                    if (MainViewModel.WindowViewModels.OfType<VideoChannelViewModel>().Any(c => c.GetSegmentForTime(previousTime) == null && c.GetSegmentForTime(ElapsedTime) != null))
+                        RequestSync();
                 }
 
                 // Runs even while paused, so a seek that lands in another segment switches each
@@ -328,6 +334,8 @@ namespace EVADE.ViewModel
             Messenger.Register<PlaybackViewModel, NotificationMessage<Bookmark>>(this, (r, message) =>
             {
                 r.MainViewModel.CurrentProject.Bookmarks.Add(message.Content);
+                r.NextBookmarkCommand.NotifyCanExecuteChanged();
+                r.PreviousBookmarkCommand.NotifyCanExecuteChanged();
             });
 
             //notify time changed if our segment offset changed

@@ -169,6 +169,9 @@ namespace EVADE.Views
                     // offset 2 s, position 7 s is 1 s off; with a 0.5 s maximum it seeks to 8 s.
                     Logger.Log(Severity.Information, "Syncing video file: " + video.Source.ToString() + " Desired: " + (message.Content.TargetTime - offset.Value) + " Actual: " + video.Position);
                     SetVideoPosition(message.Content.TargetTime - offset.Value);
+                    // A video reached during playback may not have been started yet.
+                    if (_isPlaying)
+                        video.Play();
                     return;
                 }
 
