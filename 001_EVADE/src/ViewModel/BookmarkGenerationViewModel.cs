@@ -56,6 +56,8 @@ public class BookmarkGenerationViewModel : EvadeObservableRecipient
         if (bookmarks != null)
             foreach (var x in bookmarks)
                 MainViewModel.CurrentProject.Bookmarks.Add(x);
+        MainViewModel.PlaybackViewModel.NextBookmarkCommand.NotifyCanExecuteChanged();
+        MainViewModel.PlaybackViewModel.PreviousBookmarkCommand.NotifyCanExecuteChanged();
 
         Close();
     }
