@@ -481,6 +481,8 @@ namespace EVADE.Plugins.T10.T10Importer
                     }
                     catch
                     {
+                        // A failed read leaves nothing for the import window to add.
+                        lxFileDetails = null;
                         Dispatcher.Invoke(() =>
                         {
                             StatusText.Text = "Unable to import .csv. Check data format";
