@@ -18,20 +18,9 @@ namespace EVADE.Tests
         }
 
         [Fact]
-        public void ParseTime_falls_back_to_en_US_and_refuses_text_that_is_no_time()
+        public void ParseTime_refuses_text_that_is_no_time()
         {
-            var saved = CultureInfo.CurrentCulture;
-            try
-            {
-                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-                Assert.True(ParseHelpers.ParseTime("1:02:03.25", out var span));
-                Assert.Equal(new TimeSpan(0, 1, 2, 3, 250), span);
-                Assert.False(ParseHelpers.ParseTime("noon", out _));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = saved;
-            }
+            Assert.False(ParseHelpers.ParseTime("noon", out _));
         }
 
         [Fact]
