@@ -36,16 +36,6 @@ public class DockingManager : Control
                 }
             }));
 
-    public static readonly DependencyProperty LayoutItemTemplateProperty =
-        DependencyProperty.Register(nameof(LayoutItemTemplate), typeof(DataTemplate), typeof(DockingManager),
-            new PropertyMetadata(null, (d, e) =>
-            {
-                foreach (var item in ((DockingManager)d).items.Values)
-                {
-                    item.Presenter.ContentTemplate = (DataTemplate)e.NewValue;
-                }
-            }));
-
     /// <summary>
     /// One item per content, kept while the content stays in AnchorablesSource, so its view survives
     /// rebuilding the tabs.
@@ -113,15 +103,6 @@ public class DockingManager : Control
     {
         get => (Style)GetValue(LayoutItemContainerStyleProperty);
         set => SetValue(LayoutItemContainerStyleProperty, value);
-    }
-
-    /// <summary>
-    /// Shows each content; when null, the content finds its implicit DataTemplate.
-    /// </summary>
-    public DataTemplate LayoutItemTemplate
-    {
-        get => (DataTemplate)GetValue(LayoutItemTemplateProperty);
-        set => SetValue(LayoutItemTemplateProperty, value);
     }
 
     public ILayoutUpdateStrategy LayoutUpdateStrategy { get; set; }

@@ -1,5 +1,4 @@
-// Stand-in for the Windows API Code Pack's CommonOpenFileDialog: hands on to WPF's OpenFolderDialog
-// (or OpenFileDialog when not picking a folder).
+// Stand-in for the Windows API Code Pack's CommonOpenFileDialog: hands on to WPF's OpenFolderDialog.
 using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs;
@@ -9,25 +8,16 @@ public class CommonOpenFileDialog
     public bool IsFolderPicker { get; set; }
 
     /// <summary>
-    /// The chosen folder or file.
+    /// The chosen folder.
     /// </summary>
     public string FileName { get; private set; }
 
     public CommonFileDialogResult ShowDialog()
     {
-        bool? chosen;
-        if (IsFolderPicker)
-        {
-            var dialog = new OpenFolderDialog();
-            chosen = dialog.ShowDialog();
-            FileName = dialog.FolderName;
-        }
-        else
-        {
-            var dialog = new OpenFileDialog();
-            chosen = dialog.ShowDialog();
-            FileName = dialog.FileName;
-        }
+        // The only caller picks a folder.
+        var dialog = new OpenFolderDialog();
+        var chosen = dialog.ShowDialog();
+        FileName = dialog.FolderName;
         return chosen == true ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
     }
 }

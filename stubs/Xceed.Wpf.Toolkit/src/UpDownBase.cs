@@ -1,11 +1,9 @@
 // Stands in for Xceed.Wpf.Toolkit.Primitives.UpDownBase<T>: an editable number box whose Text and
-// Value stay in step, raising ValueChanged at once whenever either changes. Up and Down keys step
-// the value by one.
+// Value stay in step, raising ValueChanged at once whenever either changes.
 using System.Globalization;
 using System.Numerics;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace Xceed.Wpf.Toolkit.Primitives
 {
@@ -72,17 +70,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
             SetCurrentValue(ValueProperty, T.TryParse(Text, NumberStyles.Number, CultureInfo.CurrentCulture, out parsed) ? parsed : null);
             _syncing = false;
             RaiseEvent(new RoutedPropertyChangedEventArgs<object>(oldValue, Value, ValueChangedEvent));
-        }
-
-        protected override void OnPreviewKeyDown(KeyEventArgs e)
-        {
-            base.OnPreviewKeyDown(e);
-            if (e.Key == Key.Up || e.Key == Key.Down)
-            {
-                T current = Value ?? T.Zero;
-                SetCurrentValue(ValueProperty, e.Key == Key.Up ? current + T.One : current - T.One);
-                e.Handled = true;
-            }
         }
     }
 }

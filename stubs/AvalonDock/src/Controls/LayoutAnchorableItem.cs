@@ -26,7 +26,7 @@ public class LayoutAnchorableItem : FrameworkElement
         var hide = new Button { Content = "\u00d7", Margin = new Thickness(6, 0, 0, 0), Padding = new Thickness(2, 0, 2, 0),
             BorderThickness = new Thickness(0), Background = Brushes.Transparent, ToolTip = "Hide" };
         hide.Click += (s, e) => SetCurrentValue(VisibilityProperty, Visibility.Hidden);
-        Presenter = new ContentPresenter { Content = anchorable.Content, ContentTemplate = manager.LayoutItemTemplate };
+        Presenter = new ContentPresenter { Content = anchorable.Content };
         Tab = new TabItem { Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { header, hide } }, Content = Presenter };
         Tab.PreviewMouseDown += (s, e) => manager.Activate(Anchorable.Content);
         Presenter.PreviewMouseDown += (s, e) => manager.Activate(Anchorable.Content);
