@@ -55,9 +55,8 @@ public class BookmarkGenerationViewModel : EvadeObservableRecipient
         var bookmarks = FindPeaks(NumberOfBookmarksToGenerate.Value);
         if (bookmarks != null)
             foreach (var x in bookmarks)
-                MainViewModel.CurrentProject.Bookmarks.Add(x);
-        MainViewModel.PlaybackViewModel.NextBookmarkCommand.NotifyCanExecuteChanged();
-        MainViewModel.PlaybackViewModel.PreviousBookmarkCommand.NotifyCanExecuteChanged();
+                // Added through PlaybackViewModel, which also refreshes Next and Previous.
+                Messenger.Send(new NotificationMessage<Bookmark>(x, Messages.AddBookmark));
 
         Close();
     }
