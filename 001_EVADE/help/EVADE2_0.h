@@ -1,0 +1,2 @@
+#define helpid17 17
+#define helpid35 35
