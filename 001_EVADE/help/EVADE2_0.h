@@ -1,2 +1,0 @@
-#define helpid17 17
-#define helpid35 35
