@@ -77,14 +77,14 @@ namespace EVADE
     {
         public Task SaveAsync(string fileName, Model.Project p)
         {
-            return new Task(DoNothing);
+            return Task.Run(DoNothing);
         }
 
         private void DoNothing() { }
 
         public Task<Model.Project> LoadAsync(string fileName)
         {
-            return new Task<Model.Project>(this.GetEmptyProject);
+            return Task.Run(this.GetEmptyProject);
         }
 
         private Model.Project GetEmptyProject()

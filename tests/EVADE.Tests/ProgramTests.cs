@@ -122,6 +122,17 @@ namespace EVADE.Tests
         }
     }
 
+    public class TestProjectManagerTests
+    {
+        [Fact]
+        public async Task Its_save_and_load_tasks_finish()
+        {
+            var manager = new TestProjectManager();
+            var both = Task.WhenAll(manager.SaveAsync("unused", new Project()), manager.LoadAsync("unused"));
+            Assert.Same(both, await Task.WhenAny(both, Task.Delay(5000)));
+        }
+    }
+
     public class RecentProjectsTests
     {
         [Fact]
