@@ -108,15 +108,15 @@ namespace EVADE.ViewModel
             {
                 // Importers are matched by the exact ImporterName text; renaming a plug-in breaks
                 // legacy detection without any compile error.
-                SelectedImporter = AllImporters.FirstOrDefault(q => q.ImporterName == "AM510");
+                SelectedImporter = AllImporters?.FirstOrDefault(q => q.ImporterName == "AM510");
             }
             else if (fileType == FileType.PDR1500)
             {
-                SelectedImporter = AllImporters.FirstOrDefault(q => q.ImporterName == "PDR1500");
+                SelectedImporter = AllImporters?.FirstOrDefault(q => q.ImporterName == "PDR1500");
             }
             else if (fileType == FileType.DataOnly)
             {
-                SelectedImporter = AllImporters.FirstOrDefault(q => q.ImporterName == "Legacy Universal");
+                SelectedImporter = AllImporters?.FirstOrDefault(q => q.ImporterName == "Legacy Universal");
             }
             else
             {

@@ -42,6 +42,12 @@ namespace EVADE.Views
                         return false;
                     }
                     var parentanchorable = pane.FindParent<LayoutAnchorablePane>();
+                    // An auto-hidden parent sits in an anchor group, not a pane, so AvalonDock
+                    // places the new view itself.
+                    if (parentanchorable is null)
+                    {
+                        return false;
+                    }
                     parentanchorable.Children.Add(anchorableToShow);
                     return true;
                 }
@@ -58,6 +64,10 @@ namespace EVADE.Views
                         return false;
                     }
                     var parentanchorable = pane.FindParent<LayoutAnchorablePane>();
+                    if (parentanchorable is null)
+                    {
+                        return false;
+                    }
                     parentanchorable.Children.Add(anchorableToShow);
                     return true;
                 }

@@ -22,7 +22,7 @@ namespace EVADE.Views
             // Compose first so [ImportMany] fills AllImporters before the list is bound below.
             InitializePlugins();
             InitializeComponent();
-            importer.ItemsSource = AllImporters.OrderBy(o => o.ImporterName);
+            importer.ItemsSource = AllImporters?.OrderBy(o => o.ImporterName);
             // OK stays off until an importer is picked, since OK_Click reads the selection.
             btnOk.IsEnabled = false;
             // An importer's view is one shared instance, so the closed window lets go of it for the next.
