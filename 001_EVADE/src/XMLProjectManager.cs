@@ -98,8 +98,7 @@ namespace EVADE
         {
             Model.Project p = new Model.Project();
 
-            // This stays 1.0 when the array has no fifth element. An entry that does not parse
-            // makes TryParse set it to 0, so every converted Y becomes 0.
+            // This stays 1.0 when the array has no fifth element or that entry does not parse.
             double conversionFactor = 1.0;
             string[] serializedProject = null;
             try
@@ -113,9 +112,9 @@ namespace EVADE
 
                     serializedProject = (String[])bformatter.Deserialize(sp);
 
-                    if (serializedProject.Length > 4)
+                    if (serializedProject.Length > 4 && !double.TryParse(serializedProject[4], out conversionFactor))
                     {
-                        double.TryParse(serializedProject[4], out conversionFactor);
+                        conversionFactor = 1.0;
                     }
                 }
             }

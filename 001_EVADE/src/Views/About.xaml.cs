@@ -80,7 +80,7 @@ namespace EVADE.Views
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            Utilities.StartProcess("mailto:info@contact.example&subject=EVADE software inquiry");
+            Utilities.StartProcess("mailto:info@contact.example?subject=EVADE software inquiry");
         }
     }
 }
