@@ -580,7 +580,8 @@ namespace EVADE.Views
 			m_penEnvelope.Freeze();
 			Cursor = Cursors.Hand;
 
-			Messenger.Register<ScrollGraph, EVADE.Messaging.NotificationMessage>(this, (r, message) =>
+			// Registered on every Loaded, since Unloaded removes it.
+			Loaded += (sender, args) => Messenger.Register<ScrollGraph, EVADE.Messaging.NotificationMessage>(this, (r, message) =>
 			{
 				if (message.Notification == Messaging.Messages.BookmarkChanged)
 				{
@@ -620,6 +621,9 @@ namespace EVADE.Views
 			m_xMin = Double.MaxValue;
 			m_yMax = Double.MinValue;
 			m_yMin = Double.MaxValue;
+			// Cleared data leaves no samples behind, as before the first data.
+			m_xData = null;
+			m_yData = null;
 
 			// GraphData is read as an array, or else through a public parameterless ToArray
 			// method. If neither yields an array, nothing below runs.
@@ -783,7 +787,7 @@ namespace EVADE.Views
 			}
 			else if (YAxisMin == ChartScale.AutoScaleVisible)
 			{
-				if (m_yMin < 0)
+				if (FindAutoScaleMinY() < 0)
 				{
 					m_wyMin = FindAutoScaleMinY() * 1.1;
 				}

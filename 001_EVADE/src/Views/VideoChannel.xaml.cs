@@ -4,6 +4,7 @@ using EVADE.Messaging;
 using EVADE.Services;
 using EVADE.ViewModel;
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -58,30 +59,35 @@ namespace EVADE.Views
                 video.Pause();
             }
 
-            myViewModel.VideoChannel.PropertyChanged += (s, args) =>
-            {
-                if (args.PropertyName == "IsAudioOn")
-                {
-                    video.IsMuted = !myViewModel.VideoChannel.IsAudioOn;
-                }
-            };
-            // A new file marks the channel busy so seeks wait for MediaOpened. The play state is
-            // kept by pausing unless the timeline is playing.
-            myViewModel.PropertyChanged += (s, args) =>
-            {
-                if (args.PropertyName == "FileLocation")
-                {
-                    busyIndicator.IsBusy = _videoLoading = true;
-                    video.Source = new FixedUri(myViewModel.FileLocation);
-                    video.Play();
-
-                    if (!_isPlaying)
-                    {
-                        video.Pause();
-                    }
-                }
-            };
+            // Both handlers are removed again on Unloaded, so a reloaded control reacts once.
+            myViewModel.VideoChannel.PropertyChanged += this.VideoChannel_PropertyChanged;
+            myViewModel.PropertyChanged += this.ViewModel_PropertyChanged;
             video.IsMuted = !myViewModel.VideoChannel.IsAudioOn;
+        }
+
+        private void VideoChannel_PropertyChanged(object s, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == "IsAudioOn")
+            {
+                video.IsMuted = !((Model.VideoChannel)s).IsAudioOn;
+            }
+        }
+
+        // A new file marks the channel busy so seeks wait for MediaOpened. The play state is
+        // kept by pausing unless the timeline is playing.
+        private void ViewModel_PropertyChanged(object s, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == "FileLocation")
+            {
+                busyIndicator.IsBusy = _videoLoading = true;
+                video.Source = new FixedUri(((VideoChannelViewModel)s).FileLocation);
+                video.Play();
+
+                if (!_isPlaying)
+                {
+                    video.Pause();
+                }
+            }
         }
 
         private void HandleMessage(NotificationMessage<VideoChannelViewModel> message)
@@ -257,6 +263,11 @@ namespace EVADE.Views
         {
             // Unloading one channel also pauses the shared playback.
             Messenger.UnregisterAll(this);
+            if (DataContext is VideoChannelViewModel myViewModel)
+            {
+                myViewModel.VideoChannel.PropertyChanged -= this.VideoChannel_PropertyChanged;
+                myViewModel.PropertyChanged -= this.ViewModel_PropertyChanged;
+            }
             video.Close();
             Logger.Log(Severity.Information, "Closing video due to unload");
             Ioc.Default.GetService<PlaybackViewModel>().Pause();
@@ -347,6 +358,7 @@ namespace EVADE.Views
             // Copied to a list because removing children while enumerating them would fail.
             foreach (MediaElement videoElement in mediaContainer.Children.OfType<MediaElement>().ToList())
             {
+                videoElement.Close();
                 mediaContainer.Children.Remove(videoElement);
             }
 
