@@ -531,9 +531,10 @@ namespace EVADE.ViewModel
 
         private void ToggleMute()
         {
-            // Unmuting restores the volume saved when mute was switched on.
+            // Unmuting restores the volume saved when mute was switched on, or half volume when
+            // none was saved, as after the slider was dragged to zero.
             if (IsMuted)
-                Volume = _lastVolumeSetting;
+                Volume = _lastVolumeSetting == 0 ? 0.5 : _lastVolumeSetting;
             else
             {
                 if (Volume == 0)

@@ -77,7 +77,7 @@ namespace EVADE.Views
             bool wmp_installed = false;
             // A missing key or an empty PlayerVersion value both count as the media player not
             // being installed.
-            var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MediaPlayer\PlayerUpgrade", false);
+            using var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MediaPlayer\PlayerUpgrade", false);
             if (key != null && !string.IsNullOrEmpty((string)key.GetValue("PlayerVersion")))
             {
                 wmp_installed = true;

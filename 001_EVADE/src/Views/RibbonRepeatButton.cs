@@ -10,8 +10,8 @@ namespace EVADE.Views
 {
     public class RibbonRepeatButton : RibbonButton
     {
-        public static readonly DependencyProperty DelayProperty;
-        public static readonly DependencyProperty IntervalProperty;
+        public static readonly DependencyProperty DelayProperty = DependencyProperty.Register(nameof(Delay), typeof(int), typeof(RibbonRepeatButton));
+        public static readonly DependencyProperty IntervalProperty = DependencyProperty.Register(nameof(Interval), typeof(int), typeof(RibbonRepeatButton));
         private MouseButtonEventArgs mouseEventArgs;
         private DispatcherTimer timer;
 
@@ -20,16 +20,26 @@ namespace EVADE.Views
             // SystemParameters.KeyboardDelay runs 0 to 3 in steps of 250 ms, so a value of 1 gives
             // a first repeat after 500 ms.
             Delay = (SystemParameters.KeyboardDelay + 1) * 250;
-            Interval = SystemParameters.KeyboardSpeed;
+            // SystemParameters.KeyboardSpeed runs from 0, about 2.5 repeats a second, to 31, about
+            // 30, so 0 gives 400 ms and 31 gives 33 ms.
+            Interval = 400 - SystemParameters.KeyboardSpeed * 367 / 31;
             timer = new DispatcherTimer();
             timer.Tick += timer_Tick;
         }
 
         [Bindable(true), Category("Behavior")]
-        public int Delay { get; set; }
+        public int Delay
+        {
+            get { return (int)GetValue(DelayProperty); }
+            set { SetValue(DelayProperty, value); }
+        }
 
         [Bindable(true), Category("Behavior")]
-        public int Interval { get; set; }
+        public int Interval
+        {
+            get { return (int)GetValue(IntervalProperty); }
+            set { SetValue(IntervalProperty, value); }
+        }
 
         protected override void OnMouseLeave(MouseEventArgs e)
 
