@@ -72,8 +72,10 @@ namespace EVADE.Plugins
             ld.Units = _units;
 
 
+            if (_arlReadings.Count == 0)
+                throw new ImportException("The file does not contain any data.");
             // Times are made relative to the earliest reading. For example, readings at 10:00:00
-            // and 10:01:00 become X = 0 and X = 60 seconds. An empty readings list throws here.
+            // and 10:01:00 become X = 0 and X = 60 seconds.
             var firstTime = _arlReadings.Min(m => m.CombinedTime);
 
 
@@ -206,11 +208,18 @@ namespace EVADE.Plugins
                     {
                         // this is a bad line, we add a count for this
                         _intBadFileLineCount++;
+                        // A bad first line has no earlier good line to average from.
+                        if (strLastGood == "")
+                            throw new ImportException("The data file starts with a bad line and cannot be used.");
 
                         int intFileLine = 0;
                         // Reads ahead past the bad line. intFileLine counts the lines consumed, so
                         // 1 means the very next line was good.
                         string strNextGoodLine = ReturnNextAM510GoodLine(smrReader, ref intFileLine);
+                        // Bad lines at the end of the data have no later line to bridge to, so
+                        // the data ends before them.
+                        if (string.IsNullOrWhiteSpace(strNextGoodLine))
+                            break;
                         if (intFileLine == 1)
                         {
                             // looks like an average line
