@@ -94,6 +94,8 @@ namespace EVADE.Plugins
             // details is a fresh struct, so LogInterval is always zero here, and ReadDataOnlyFile
             // does not read that argument.
             List<string> dataOnly = ReadDataOnlyFile(fileName, details.LogInterval);
+            if (dataOnly.Count < 2)
+                throw new ImportException("The data file needs at least two data rows.");
             string strItem1 = dataOnly[0];
             string strItem2 = dataOnly[1];
             // The period comes only from the time fields of the first two rows, so a file needs at
@@ -172,14 +174,19 @@ namespace EVADE.Plugins
                         else
                         {
                             _intBadFileLineCount++;
-                            // A bad first line throws here because there is no earlier good line
-                            // to average from.
+                            // A bad first line has no earlier good line to average from.
+                            if (lstData.Count == 0)
+                                throw new ImportException("The data file starts with a bad line and cannot be used.");
                             string lastGoodLine = lstData[lstData.Count - 1];
                             int intFileLine = 0;
                             // intFileLine counts the lines read up to and including the next
                             // four-field line; a value of 1 means exactly one bad line came before
                             // it.
                             string nextGoodLine = ReturnNextUniversalGoodLine(arrmReader, ref intFileLine);
+                            // Bad lines at the end of the file have no later line to bridge to, so
+                            // the data ends before them.
+                            if (nextGoodLine == null)
+                                break;
                             if (intFileLine == 1)
                             {
                                 // A single bad line is replaced by the midpoint of its neighbours.
@@ -191,8 +198,7 @@ namespace EVADE.Plugins
                             }
                             else
                             {
-                                // Two or more bad lines in a row, or a bad line with no good line
-                                // after it, make the file unusable.
+                                // Two or more bad lines in a row make the file unusable.
                                 throw new ImportException("The data file contains multiple, consecutive bad lines and cannot be used.");
                             }
                         }
@@ -235,7 +241,7 @@ namespace EVADE.Plugins
             // The averaged line keeps the date of the earlier line.
             strReturn = strReturn + first[1] + ", " + strTime + ", ";
             decimal decValue = (Convert.ToDecimal(first[3], _culture) + Convert.ToDecimal(second[3], _culture)) / 2;
-            strReturn += decValue.ToString();
+            strReturn += decValue.ToString(_culture);
             return strReturn;
         }
 
