@@ -119,9 +119,10 @@ namespace EVADE.Plugins
                             // firstRun keeps the first row's time but is never read after this.
                             if (!firstRun.HasValue)
                                 firstRun = time;
-                            // Add throws on a repeated timestamp, so each time may appear only
-                            // once in the file.
-                            map.Add(time, value);
+                            // Each time may appear only once in the file; a repeated one is
+                            // reported with its row.
+                            if (!map.TryAdd(time, value))
+                                throw new ImportException(csvReader.Parser.Row, "There are multiple values at " + time.ToString());
                         }
                     }
                 }
@@ -139,15 +140,17 @@ namespace EVADE.Plugins
                 }
             }
 
+            if (map.Count == 0)
+                throw new ImportException("The file has no data rows from the start row on.");
             // Times are offsets from the earliest timestamp rather than the first row read, so an
-            // out-of-order file still starts at 0. With no rows read, Min throws on the empty map.
+            // out-of-order file still starts at 0.
             DateTime zero = map.Min(m => m.Key);
             foreach (var kvp in map.OrderBy(o => o.Key))
             {
                 logFileDetails.Data.Add(new DataPoint((kvp.Key - zero).TotalSeconds, kvp.Value));
             }
             // Whole seconds of the last point after sorting; fractions are dropped by rounding,
-            // e.g. 90.6 s gives 91. With no data rows, Max throws because the list is empty.
+            // e.g. 90.6 s gives 91.
             logFileDetails.Duration = new TimeSpan(0, 0, Convert.ToInt32(logFileDetails.Data.Max(m => m.X)));
             logFileDetails.Units = units;
 
