@@ -63,7 +63,8 @@ namespace EVADE.Plugins.Importer.Nanozen
                 // Read header line
                 sr.ReadLine();
 
-                int lineNumber = 1;
+                // The header and units lines are lines 1 and 2, so data starts on line 3.
+                int lineNumber = 2;
 
                 try
                 {
@@ -146,7 +147,8 @@ namespace EVADE.Plugins.Importer.Nanozen
                     i.Data.Add(new DataPoint((time - start.Value).TotalSeconds, value));
                 }
 
-                // If the file has no data lines, Data is empty and Max throws.
+                if (!i.Data.Any())
+                    throw new ImportException("The file appears to be in the correct format but does not contain any data.");
                 i.Duration = TimeSpan.FromSeconds(i.Data.Max(m => m.X));
             }
 
