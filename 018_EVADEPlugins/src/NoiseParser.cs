@@ -59,7 +59,7 @@ namespace EVADE.Plugins
             {
                 // Headers are off because the file opens with summary lines, and the real header
                 // row only comes after the 'Time History' marker.
-                CsvHelper.Configuration.CsvConfiguration csvConfig = new CsvHelper.Configuration.CsvConfiguration(CultureInfo.CurrentCulture);
+                CsvHelper.Configuration.CsvConfiguration csvConfig = new CsvHelper.Configuration.CsvConfiguration(_culture);
                 csvConfig.HasHeaderRecord = false;
                 using (CsvHelper.CsvReader csvReader = new CsvHelper.CsvReader(tReader, csvConfig))
                 {
