@@ -58,10 +58,9 @@ namespace EVADE.Plugins.Importer.Edge4
             {
 
 
-                HSSFWorkbook hssfwb;
-                // HSSFWorkbook reads only the binary .xls format, even though the file dialog also
-                // offers .xlsx.
-                hssfwb = new HSSFWorkbook(file);
+                IWorkbook hssfwb;
+                // The factory reads both formats the file dialog offers, .xls and .xlsx.
+                hssfwb = WorkbookFactory.Create(file);
 
                 ISheet sheet = hssfwb.GetSheetAt(0);
 
@@ -98,7 +97,9 @@ namespace EVADE.Plugins.Importer.Edge4
                         details.Data.Add(dp);
                     }
                 }
-                // Duration is the largest X, and Max throws if no data rows were found.
+                if (!details.Data.Any())
+                    throw new ImportException("The file does not contain any data.");
+                // Duration is the largest X.
                 details.Duration = TimeSpan.FromSeconds(details.Data.Max(m => m.X));
                 return details;
             }
