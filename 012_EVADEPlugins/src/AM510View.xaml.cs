@@ -19,10 +19,10 @@ namespace EVADE.Plugins
             var openFileDialog = new OpenFileDialog();
             // Only .csv files are offered in the dialog.
             openFileDialog.Filter = "Comma Separated Values|*.csv";
-            openFileDialog.ShowDialog();
 
-            // If the dialog is cancelled, FileName is empty, and the text box is cleared.
-            txtFileName.Text = openFileDialog.FileName;
+            // A cancelled dialog keeps the file already chosen.
+            if (openFileDialog.ShowDialog() == true)
+                txtFileName.Text = openFileDialog.FileName;
         }
     }
 }

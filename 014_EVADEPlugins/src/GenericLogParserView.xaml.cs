@@ -27,11 +27,10 @@ namespace EVADE.Plugins
         {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Filter = "Comma Separated Values|*.csv";
-            dialog.ShowDialog();
 
-            // Cancelling the dialog leaves FileName empty, which clears the box; ImportData then
-            // reports that no file is selected.
-            txtFileName.Text = dialog.FileName;
+            // A cancelled dialog keeps the file already chosen.
+            if (dialog.ShowDialog() == true)
+                txtFileName.Text = dialog.FileName;
         }
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {

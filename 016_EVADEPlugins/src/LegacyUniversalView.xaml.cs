@@ -23,10 +23,9 @@ namespace EVADE.Plugins
         {
             OpenFileDialog newDialog = new OpenFileDialog();
             newDialog.Filter = "Comma Separated Values|*.csv";
-            // If the dialog is cancelled, FileName is empty and the text box is cleared, which
-            // later gives a file-not-found error on import.
-            newDialog.ShowDialog();
-            this.txtFileName.Text = newDialog.FileName;
+            // A cancelled dialog keeps the file already chosen.
+            if (newDialog.ShowDialog() == true)
+                this.txtFileName.Text = newDialog.FileName;
         }
 
 

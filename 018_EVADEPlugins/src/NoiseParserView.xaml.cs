@@ -16,16 +16,15 @@ namespace EVADE.Plugins
         }
 
         /// <summary>
-        /// If the dialog is cancelled, FileName is empty and the text box is cleared.
+        /// A cancelled dialog keeps the file already chosen.
         /// </summary>
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             OpenFileDialog fileDialog = new OpenFileDialog();
             // Only .csv files are listed, to match the comma-separated export the parser reads.
             fileDialog.Filter = "Comma Separated Values|*.csv";
-            fileDialog.ShowDialog();
-
-            txtFileName.Text = fileDialog.FileName;
+            if (fileDialog.ShowDialog() == true)
+                txtFileName.Text = fileDialog.FileName;
         }
     }
 }
