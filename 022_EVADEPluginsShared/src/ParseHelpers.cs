@@ -61,6 +61,9 @@ namespace EVADE.Plugins.Shared
                 var ci = (CultureInfo)CultureInfo.InvariantCulture.Clone();
                 ci.NumberFormat.NumberDecimalSeparator = culture.DecimalSeperator;
                 ci.NumberFormat.NumberGroupSeparator = culture.GroupSeperator;
+                // NumberStyles.Any also tries the currency separators, so they follow the user's too.
+                ci.NumberFormat.CurrencyDecimalSeparator = culture.DecimalSeperator;
+                ci.NumberFormat.CurrencyGroupSeparator = culture.GroupSeperator;
                 // NumberStyles.Any also accepts currency symbols, parentheses and surrounding
                 // whitespace.
                 if (!double.TryParse(data, NumberStyles.Any, ci, out d))

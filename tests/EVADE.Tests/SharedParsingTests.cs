@@ -52,6 +52,14 @@ namespace EVADE.Tests
         }
 
         [Fact]
+        public void ParseDataPoint_with_a_culture_selection_reads_a_period_as_its_group_separator()
+        {
+            var selection = new CultureSelectionModel { DecimalSeperator = ",", GroupSeperator = "." };
+            Assert.True(ParseHelpers.ParseDataPoint("1.234,5", out var d, selection));
+            Assert.Equal(1234.5, d);
+        }
+
+        [Fact]
         public void DoubleParser_converts_with_the_given_separators_and_reports_a_bad_number()
         {
             var parser = new DoubleParser(",", ".");
