@@ -70,9 +70,9 @@ namespace EVADE.Plugins
                 times.Add(sortedData.Last().X - start.Value);
             }
 
-            // X differences are taken as seconds.
+            // X differences are taken as seconds; data never above the threshold averages zero.
             return new AnalysisResult {
-                Value = TimeSpan.FromSeconds(times.Average())
+                Value = TimeSpan.FromSeconds(times.DefaultIfEmpty().Average())
             };
 
 
