@@ -123,11 +123,14 @@ public class PDR1500Parser : IDataImporter
                 // the bad row is replaced by the average of its two neighbours.
                 if (ReturnNextGoodLine(smrReader, ref strNextLine, ref intFileLine) && intFileLine == 1)
                 {
-                    // strLastLine is still null if the first data row is bad, and
-                    // AverageTheseLines then fails.
-                    string[] strNewLine = AverageTheseLines(strLastLine, strNextLine);
-                    _intBadFileLineCount++;
-                    ProcessReadingLinePDR1500(strNewLine);
+                    // A bad first data row has no row before it to average with, so only the good
+                    // row after it is kept.
+                    if (strLastLine != null)
+                    {
+                        string[] strNewLine = AverageTheseLines(strLastLine, strNextLine);
+                        _intBadFileLineCount++;
+                        ProcessReadingLinePDR1500(strNewLine);
+                    }
                     ProcessReadingLinePDR1500(strNextLine);
                     strLastLine = strNextLine;
                 }
@@ -135,6 +138,9 @@ public class PDR1500Parser : IDataImporter
                 {
                     throw new ImportException("The data file contains multiple, consecutive bad lines and cannot be used.");
                 }
+                // The search reached the end of the data (end of file or the single-space line).
+                else
+                    break;
             }
         }
 
@@ -192,9 +198,9 @@ public class PDR1500Parser : IDataImporter
         {
             string[] strbits = strTemp.Split(',');
             string[] datebits = strbits[1].Split(':');
-            // The interval is read as h:m:s, but the hours field is ignored. For example,
-            // "00:01:30" gives 60*1 + 30 = 90 seconds.
-            udtTemp.LogInterval = (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
+            // The interval is read as h:m:s. For example, "01:01:30" gives 3600*1 + 60*1 + 30 = 3690
+            // seconds.
+            udtTemp.LogInterval = (3600 * Convert.ToInt32(datebits[0].Trim(), _culture)) + (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
         }
 
         strTemp = FindStringInArray(strArrayHeader, "Start Date");
@@ -308,8 +314,8 @@ public class PDR1500Parser : IDataImporter
             (Convert.ToInt32(strBefore[0], _culture) + 1).ToString(),
             AverageDblString(strBefore[1], strAfter[1]),
             AverageDblString(strBefore[2], strAfter[2]),
-            AverageIntString(strBefore[3], strAfter[3]),
-            AverageIntString(strBefore[4], strAfter[4]),
+            AverageDblString(strBefore[3], strAfter[3]),
+            AverageDblString(strBefore[4], strAfter[4]),
             AverageIntString(strBefore[5], strAfter[5]),
             ReturnNewTimeString(strBefore[6]),
             strBefore[7]
@@ -330,9 +336,8 @@ public class PDR1500Parser : IDataImporter
     }
 
     /// <summary>
-    /// Only one minute and one hour of carry is handled, so this assumes logPeriod is less than 60.
-    /// The hour is not wrapped at 24, and the fields are not zero-padded: 9:59:50 plus 15 gives
-    /// "10:0:5".
+    /// Seconds carry into minutes and minutes into hours. The hour is not wrapped at 24, and the
+    /// fields are not zero-padded: 9:59:50 plus 15 gives "10:0:5".
     /// </summary>
     private string ReturnNewTimeString(string strTimeOld)
     {
@@ -343,13 +348,13 @@ public class PDR1500Parser : IDataImporter
 
         if (intSec > 59)
         {
-            intSec -= 60;
-            intMins++;
+            intMins += intSec / 60;
+            intSec %= 60;
 
             if (intMins > 59)
             {
-                intMins -= 60;
-                intHours++;
+                intHours += intMins / 60;
+                intMins %= 60;
             }
         }
 
