@@ -265,8 +265,13 @@ namespace EVADE.Plugins.Importer.PDR1000
                     // sequence.
                     if (ReturnNextGoodLineOLd(smrReader, ref strNextLine, ref intExtraLines) && intExtraLines == 1)
                     {
-                        var strLineFixed = AverageTheseLinesOld(strBefore, strNextLine);
-                        ProcessReadingLinePDR1000(strLineFixed);
+                        // A bad first data row has no row before it to average with, so only the
+                        // good row after it is kept.
+                        if (strBefore != null)
+                        {
+                            var strLineFixed = AverageTheseLinesOld(strBefore, strNextLine);
+                            ProcessReadingLinePDR1000(strLineFixed);
+                        }
                         ProcessReadingLinePDR1000(strNextLine);
                         strBefore = strNextLine;
                     }
@@ -285,16 +290,17 @@ namespace EVADE.Plugins.Importer.PDR1000
             var intMinutes = Convert.ToInt32(strArray[1], _culture);
             var intSeconds = Convert.ToInt32(strArray[2], _culture);
             // Adds one log period to the previous row's time, e.g. 12:59:50 with a 30 s period
-            // gives 13:0:20; the period is assumed under 60 s and hours never wrap past 23.
+            // gives 13:0:20; seconds carry into minutes and minutes into hours, which never wrap
+            // past 23.
             intSeconds += logPeriod;
             if (intSeconds > 59)
             {
-                intSeconds -= 60;
-                intMinutes++;
+                intMinutes += intSeconds / 60;
+                intSeconds %= 60;
                 if (intMinutes > 59)
                 {
-                    intMinutes -= 60;
-                    intHours++;
+                    intHours += intMinutes / 60;
+                    intMinutes %= 60;
                 }
             }
             // Parts are written without zero padding.
