@@ -137,11 +137,22 @@ namespace EVADE.Plugins.T10.T10Importer
                         // reading every half second plus loop time.
                         System.Threading.Thread.Sleep(500);
                         string result = tTenPort.ReadExisting();
+                        // A slow or partial reply, shorter than the 30 characters read below, ends
+                        // logging as Stop does.
+                        if (result.Length < 30)
+                        {
+                            isLogging = false;
+                            Dispatcher.Invoke(() =>
+                            {
+                                StatusText.Text = "Incomplete reply from T10. Logging stopped.";
+                                ButtonVisibility(2);
+                            }, System.Windows.Threading.DispatcherPriority.Background);
+                            break;
+                        }
 
 
                         // Fixed offsets into the reply: 18 characters of data start at index 9,
-                        // and the two-character checksum sits at index 28, so a reply shorter than
-                        // 30 characters throws here and ends the logging task.
+                        // and the two-character checksum sits at index 28.
                         string data = result.Substring(9, 18);
                         string checkSum = result.Substring(28, 2);
                         string checkBCC = FindBCC(result);
