@@ -466,6 +466,9 @@ namespace EVADE.Plugins.T10.T10Importer
                             {
                                 columns = readFile.ReadLine().Split(',');
                                 newX = (Convert.ToDouble(columns[0].Substring(0, 2)) * 60 * 60) + (Convert.ToDouble(columns[0].Substring(3, 2)) * 60) + (Convert.ToDouble(columns[0].Substring(6, 2))) + Convert.ToDouble("0." + columns[0].Substring(9, 3)) - timeRelInit;
+                                // A row past midnight belongs to the next day.
+                                if (newX < 0)
+                                    newX += 86400;
                                 newY = Convert.ToDouble(columns[1]);
                                 Dispatcher.Invoke(() =>
                                 {
@@ -479,9 +482,11 @@ namespace EVADE.Plugins.T10.T10Importer
 
                             timeString = columns[0];
                             TimeSpan timeStringTemp2 = TimeSpan.Parse(timeString);
-                            // Duration is last row minus first row as time-of-day values, so a log
-                            // that crosses midnight gives a negative span.
+                            // Duration is last row minus first row as time-of-day values, plus a day
+                            // for a log that crosses midnight.
                             lxFileDetails.Duration = timeStringTemp2.Subtract(timeStringTemp);
+                            if (lxFileDetails.Duration < TimeSpan.Zero)
+                                lxFileDetails.Duration += TimeSpan.FromDays(1);
 
                             Dispatcher.Invoke(() =>
                             {
