@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -187,7 +188,7 @@ namespace EVADE.Plugins.T10.T10Importer
                             // The file is written inside the dispatcher callback, so every write
                             // happens on the UI thread in poll order; AutoFlush keeps lines on
                             // disk if logging stops abruptly.
-                            lxFile.WriteLine(timeRead + "," + lxData);
+                            lxFile.WriteLine(timeRead + "," + numData.ToString(CultureInfo.InvariantCulture));
                             try
                             {
                                 lxChart.Series["seriesLx"].Points.AddXY((timeRel / 1000), numData);
@@ -457,19 +458,19 @@ namespace EVADE.Plugins.T10.T10Importer
                             // Converts hh:mm:ss.fff into seconds since midnight by position; for
                             // example "01:02:03.450" gives 3600 + 120 + 3 + 0.45 = 3723.45. Every
                             // data row is measured relative to the first one.
-                            double timeRelInit = (Convert.ToDouble(timeString.Substring(0, 2)) * 60 * 60) + (Convert.ToDouble(timeString.Substring(3, 2)) * 60) + (Convert.ToDouble(timeString.Substring(6, 2))) + Convert.ToDouble("0." + timeString.Substring(9, 3));
+                            double timeRelInit = (Convert.ToDouble(timeString.Substring(0, 2)) * 60 * 60) + (Convert.ToDouble(timeString.Substring(3, 2)) * 60) + (Convert.ToDouble(timeString.Substring(6, 2))) + Convert.ToDouble("0." + timeString.Substring(9, 3), CultureInfo.InvariantCulture);
 
-                            lxFileDetails.Data.Add(new DataPoint(0, Convert.ToDouble(columns[1])));
+                            lxFileDetails.Data.Add(new DataPoint(0, Convert.ToDouble(columns[1], CultureInfo.InvariantCulture)));
                             double newX = 0;
                             double newY = 0;
                             while (!readFile.EndOfStream)
                             {
                                 columns = readFile.ReadLine().Split(',');
-                                newX = (Convert.ToDouble(columns[0].Substring(0, 2)) * 60 * 60) + (Convert.ToDouble(columns[0].Substring(3, 2)) * 60) + (Convert.ToDouble(columns[0].Substring(6, 2))) + Convert.ToDouble("0." + columns[0].Substring(9, 3)) - timeRelInit;
+                                newX = (Convert.ToDouble(columns[0].Substring(0, 2)) * 60 * 60) + (Convert.ToDouble(columns[0].Substring(3, 2)) * 60) + (Convert.ToDouble(columns[0].Substring(6, 2))) + Convert.ToDouble("0." + columns[0].Substring(9, 3), CultureInfo.InvariantCulture) - timeRelInit;
                                 // A row past midnight belongs to the next day.
                                 if (newX < 0)
                                     newX += 86400;
-                                newY = Convert.ToDouble(columns[1]);
+                                newY = Convert.ToDouble(columns[1], CultureInfo.InvariantCulture);
                                 Dispatcher.Invoke(() =>
                                 {
                                     // Points are added on the UI thread, one dispatcher call per
