@@ -138,9 +138,11 @@ public class PDR1500Parser : IDataImporter
                 {
                     throw new ImportException("The data file contains multiple, consecutive bad lines and cannot be used.");
                 }
-                // The search reached the end of the data (end of file or the single-space line).
                 else
+                {
+                    // The search reached the end of the data (end of file or the single-space line).
                     break;
+                }
             }
         }
 

@@ -49,13 +49,9 @@ namespace EVADE.Tests
             Assert.True(ParseHelpers.ParseDataPoint("12,5", out var d, selection));
             Assert.Equal(12.5, d);
             Assert.False(ParseHelpers.ParseDataPoint("abc", out _, selection));
-        }
 
-        [Fact]
-        public void ParseDataPoint_with_a_culture_selection_reads_a_period_as_its_group_separator()
-        {
-            var selection = new CultureSelectionModel { DecimalSeperator = ",", GroupSeperator = "." };
-            Assert.True(ParseHelpers.ParseDataPoint("1.234,5", out var d, selection));
+            selection = new CultureSelectionModel { DecimalSeperator = ",", GroupSeperator = "." };
+            Assert.True(ParseHelpers.ParseDataPoint("1.234,5", out d, selection));
             Assert.Equal(1234.5, d);
         }
 
