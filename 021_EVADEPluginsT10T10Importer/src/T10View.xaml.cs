@@ -199,8 +199,9 @@ namespace EVADE.Plugins.T10.T10Importer
                         }, System.Windows.Threading.DispatcherPriority.Background);
 
                     }
-                    // The loop exits only when Stop clears isLogging; the file is closed here and
-                    // disposed again by the enclosing using, which is harmless for a StreamWriter.
+                    // The loop exits when Stop clears isLogging or a reply is too short; the file is
+                    // closed here and disposed again by the enclosing using, which is harmless for a
+                    // StreamWriter.
                     lxFile.Close();
                 });
             }

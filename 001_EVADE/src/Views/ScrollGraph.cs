@@ -787,13 +787,14 @@ namespace EVADE.Views
 			}
 			else if (YAxisMin == ChartScale.AutoScaleVisible)
 			{
-				if (FindAutoScaleMinY() < 0)
+				double visibleMin = FindAutoScaleMinY();
+				if (visibleMin < 0)
 				{
-					m_wyMin = FindAutoScaleMinY() * 1.1;
+					m_wyMin = visibleMin * 1.1;
 				}
 				else
 				{
-					m_wyMin = FindAutoScaleMinY() * 0.9;
+					m_wyMin = visibleMin * 0.9;
 				}
 			}
 			else
