@@ -5,12 +5,12 @@ using System.Windows.Controls;
 namespace EVADE.Plugins.Shared
 {
     /// <summary>
-    /// Interaction logic for preview.xaml
+    /// Interaction logic for Preview.xaml
     /// </summary>
     public partial class Preview : UserControl
     {
         private bool previewShowing;
-        public IDataImporter? Parser { get; set; }
+        public IDataImporter Parser { get; set; }
         public Preview()
         {
             InitializeComponent();
@@ -37,7 +37,7 @@ namespace EVADE.Plugins.Shared
                 preview.Visibility = System.Windows.Visibility.Visible;
                 // Parser must be set first; if it is null, the exception falls to the general
                 // catch below and is shown as an error.
-                var result = Parser!.ImportData();
+                var result = Parser.ImportData();
                 grdPreview.DataContext = result.Data;
                 txtError.Visibility = Visibility.Hidden;
             }
