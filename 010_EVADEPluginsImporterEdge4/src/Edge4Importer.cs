@@ -58,11 +58,11 @@ namespace EVADE.Plugins.Importer.Edge4
             {
 
 
-                IWorkbook hssfwb;
+                IWorkbook workbook;
                 // The factory reads both formats the file dialog offers, .xls and .xlsx.
-                hssfwb = WorkbookFactory.Create(file);
+                workbook = WorkbookFactory.Create(file);
 
-                ISheet sheet = hssfwb.GetSheetAt(0);
+                ISheet sheet = workbook.GetSheetAt(0);
 
                 int dataRow = -1;
                 DateTime startTime = DateTime.MinValue;
