@@ -64,26 +64,26 @@ namespace EVADE.Plugins.Importer.Edge4
 
                 ISheet sheet = workbook.GetSheetAt(0);
 
-                int dataRow = -1;
+                int headerRow = -1;
                 DateTime startTime = DateTime.MinValue;
                 for(int i=0; i<=sheet.LastRowNum; i++)
                 {
                     IRow row = sheet.GetRow(i);
                     if (row == null)
                         continue;
-                    if(dataRow == -1)
+                    if(headerRow == -1)
                     {
                         ICell firstCell = row.Cells.FirstOrDefault();
                         // Rows are skipped until one whose first cell reads "timestamp" in any
                         // letter case; every later non-empty row is data.
                         if(firstCell != null && firstCell.StringCellValue.ToLower() == "timestamp")
                         {
-                            dataRow = i;
+                            headerRow = i;
                             continue;
                         }
                     }
 
-                    if (dataRow != -1)
+                    if (headerRow != -1)
                     {
                         DataPoint dp = new DataPoint();
                         DateTime time = row.Cells[0].DateCellValue;
