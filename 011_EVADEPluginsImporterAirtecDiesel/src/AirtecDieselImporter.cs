@@ -201,8 +201,8 @@ namespace EVADE.Plugins.Importer.AirtecDiesel
             {
                 // Searches the whole list for each point, so the cost grows with the square of the
                 // number of readings.
-                DataPoint backOneMinute = tempData.FirstOrDefault(o => o.X == (tempDataPoint.X - secondsInterval));
-                if (backOneMinute != null)
+                DataPoint backOneInterval = tempData.FirstOrDefault(o => o.X == (tempDataPoint.X - secondsInterval));
+                if (backOneInterval != null)
                 {
                     DataPoint dataPoint = new DataPoint();
                     dataPoint.X = tempDataPoint.X;
@@ -230,9 +230,9 @@ namespace EVADE.Plugins.Importer.AirtecDiesel
 
                     // Only a rise over the window counts; a flat or falling reading gives 0, e.g.
                     // 1.2 then 1.5 over 5 minutes at flow 2 gives 0.3 / 10 * 1000 = 30.
-                    if (tempDataPoint.Y - backOneMinute.Y > 0)
+                    if (tempDataPoint.Y - backOneInterval.Y > 0)
                     {
-                        dataPoint.Y = Math.Abs(tempDataPoint.Y - backOneMinute.Y) / (multiplier * _flowRate) * 1000;
+                        dataPoint.Y = Math.Abs(tempDataPoint.Y - backOneInterval.Y) / (multiplier * _flowRate) * 1000;
                     }
                     else
                     {
