@@ -355,9 +355,9 @@ namespace EVADE.Plugins.Importer.AM510
 
         public int CompareTo(object obj)
         {
-            var foo = (FileVals)obj;
+            var other = (FileVals)obj;
             // Orders readings by their value, not by time.
-            return DecAvg.CompareTo(foo.DecAvg);
+            return DecAvg.CompareTo(other.DecAvg);
         }
     }
 }
