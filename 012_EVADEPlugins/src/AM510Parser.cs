@@ -45,7 +45,7 @@ namespace EVADE.Plugins
             // it is read through the dispatcher.
             Application.Current.Dispatcher.Invoke(delegate { fileName = _view.txtFileName.Text; });
 
-            bool l = false;
+            bool hasStartTime = false;
 
             _arlReadings.Clear();
             _intBadFileLineCount = 0;
@@ -85,7 +85,7 @@ namespace EVADE.Plugins
                 Y = Convert.ToDouble(s.DecAvg, _culture)
             }).ToList();
 
-            if (l)
+            if (hasStartTime)
                 ld.StartTime = firstTime.TimeOfDay;
 
             ld.Duration = TimeSpan.FromSeconds(ld.Data.Max(m => m.X));
