@@ -279,12 +279,12 @@ namespace EVADE.Plugins
             if (strValuesLastGood.Length == 4)
                 strInValue = strValuesLastGood[2] + "." + strValuesLastGood[3];
 
-            var strNextValues = strValuesNext[2];
+            var strNextValue = strValuesNext[2];
             if (strValuesNext.Length == 4)
-                strNextValues = strValuesNext[2] + "." + strValuesNext[3];
+                strNextValue = strValuesNext[2] + "." + strValuesNext[3];
 
             var decAverageValue = (Convert.ToDecimal(strInValue, _culture) +
-                                   Convert.ToDecimal(strNextValues, _culture)) / 2;
+                                   Convert.ToDecimal(strNextValue, _culture)) / 2;
 
             // The decimal is formatted with the current culture. This may emit a comma separator,
             // which would split into four fields when parsed again.
