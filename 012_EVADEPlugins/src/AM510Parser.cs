@@ -60,7 +60,7 @@ namespace EVADE.Plugins
                 {
                     // Skips the first line of the file before the 28 header lines are read, so the
                     // header reader starts on the second file line.
-                    string strLine = smrReader.ReadLine()?.Trim();
+                    smrReader.ReadLine();
 
                     ReadOpenDataFileAM510(smrReader);
                 }
