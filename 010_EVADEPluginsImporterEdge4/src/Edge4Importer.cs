@@ -58,32 +58,32 @@ namespace EVADE.Plugins.Importer.Edge4
             {
 
 
-                IWorkbook hssfwb;
+                IWorkbook workbook;
                 // The factory reads both formats the file dialog offers, .xls and .xlsx.
-                hssfwb = WorkbookFactory.Create(file);
+                workbook = WorkbookFactory.Create(file);
 
-                ISheet sheet = hssfwb.GetSheetAt(0);
+                ISheet sheet = workbook.GetSheetAt(0);
 
-                int dataRow = -1;
+                int headerRow = -1;
                 DateTime startTime = DateTime.MinValue;
                 for(int i=0; i<=sheet.LastRowNum; i++)
                 {
                     IRow row = sheet.GetRow(i);
                     if (row == null)
                         continue;
-                    if(dataRow == -1)
+                    if(headerRow == -1)
                     {
                         ICell firstCell = row.Cells.FirstOrDefault();
                         // Rows are skipped until one whose first cell reads "timestamp" in any
                         // letter case; every later non-empty row is data.
                         if(firstCell != null && firstCell.StringCellValue.ToLower() == "timestamp")
                         {
-                            dataRow = i;
+                            headerRow = i;
                             continue;
                         }
                     }
 
-                    if (dataRow != -1)
+                    if (headerRow != -1)
                     {
                         DataPoint dp = new DataPoint();
                         DateTime time = row.Cells[0].DateCellValue;

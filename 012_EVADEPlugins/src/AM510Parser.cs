@@ -45,7 +45,7 @@ namespace EVADE.Plugins
             // it is read through the dispatcher.
             Application.Current.Dispatcher.Invoke(delegate { fileName = _view.txtFileName.Text; });
 
-            bool l = false;
+            bool hasStartTime = false;
 
             _arlReadings.Clear();
             _intBadFileLineCount = 0;
@@ -60,7 +60,7 @@ namespace EVADE.Plugins
                 {
                     // Skips the first line of the file before the 28 header lines are read, so the
                     // header reader starts on the second file line.
-                    string strLine = smrReader.ReadLine()?.Trim();
+                    smrReader.ReadLine();
 
                     ReadOpenDataFileAM510(smrReader);
                 }
@@ -85,7 +85,7 @@ namespace EVADE.Plugins
                 Y = Convert.ToDouble(s.DecAvg, _culture)
             }).ToList();
 
-            if (l)
+            if (hasStartTime)
                 ld.StartTime = firstTime.TimeOfDay;
 
             ld.Duration = TimeSpan.FromSeconds(ld.Data.Max(m => m.X));
@@ -279,12 +279,12 @@ namespace EVADE.Plugins
             if (strValuesLastGood.Length == 4)
                 strInValue = strValuesLastGood[2] + "." + strValuesLastGood[3];
 
-            var strNextValues = strValuesNext[2];
+            var strNextValue = strValuesNext[2];
             if (strValuesNext.Length == 4)
-                strNextValues = strValuesNext[2] + "." + strValuesNext[3];
+                strNextValue = strValuesNext[2] + "." + strValuesNext[3];
 
             var decAverageValue = (Convert.ToDecimal(strInValue, _culture) +
-                                   Convert.ToDecimal(strNextValues, _culture)) / 2;
+                                   Convert.ToDecimal(strNextValue, _culture)) / 2;
 
             // The decimal is formatted with the current culture. This may emit a comma separator,
             // which would split into four fields when parsed again.
@@ -355,9 +355,9 @@ namespace EVADE.Plugins.Importer.AM510
 
         public int CompareTo(object obj)
         {
-            var foo = (FileVals)obj;
+            var other = (FileVals)obj;
             // Orders readings by their value, not by time.
-            return DecAvg.CompareTo(foo.DecAvg);
+            return DecAvg.CompareTo(other.DecAvg);
         }
     }
 }
