@@ -25,8 +25,7 @@ namespace EVADE.Plugins
                     break; // prevent index out of bounds exception
 
                 var point = new DataPoint();
-                // Midpoint in X between neighbours, e.g. X=2 and X=6 give 4; X is assumed numeric
-                // since only arithmetic is shown.
+                // Midpoint in X between neighbours, e.g. X=2 and X=6 give 4.
                 point.X = orderedData.ElementAt(i).X + (orderedData.ElementAt(i + 1).X - orderedData.ElementAt(i).X) / 2;
                 // Y is the plain difference, not divided by the X gap, so uneven spacing changes
                 // the scale.
