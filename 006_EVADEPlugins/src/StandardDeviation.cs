@@ -26,10 +26,10 @@ namespace EVADE.Plugins
                 throw new Exception("There is no data for the selected time period.");
             }
 
-            double dblAvg = data.Select(s => (double)s.Y).Average();
+            double dblAvg = data.Select(s => s.Y).Average();
             // Population form: divides by the count, not count minus one. Values 2 and 4 give mean
             // 3, squared deviations 1 and 1, result 1.
-            double dblResult = Math.Sqrt(data.Select(s => (double)s.Y).Average(v => Math.Pow(v - dblAvg, 2)));
+            double dblResult = Math.Sqrt(data.Select(s => s.Y).Average(v => Math.Pow(v - dblAvg, 2)));
 
             return new AnalysisResult()
             {
