@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace EVADE.Plugins
 {
     /// <summary>
-    /// Interaction logic for ThresholdSamplesAboveView.xaml
+    /// Interaction logic for ThresholdSamplesAbove_View.xaml
     /// </summary>
     public partial class ThresholdSamplesAbove_View : UserControl
     {
