@@ -40,9 +40,9 @@ namespace EVADE.Plugins
 
 				if (i == 0)
 				{
-					prevPoint = (DataPoint)dataArray.ElementAt(i);
+					prevPoint = dataArray.ElementAt(i);
 				}
-				else { prevPoint = (DataPoint)dataArray.ElementAt(i - 1); }
+				else { prevPoint = dataArray.ElementAt(i - 1); }
 
 				if (curPoint.Y > threshold)
 				{
