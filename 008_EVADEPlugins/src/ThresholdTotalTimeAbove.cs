@@ -28,7 +28,7 @@ namespace EVADE.Plugins
 			// 0.
 			Application.Current.Dispatcher.Invoke(() => { double.TryParse(_view.threshold.Text, out threshold); });
 
-			var dataArray = data.OrderBy(o => o.X);
+			var sortedData = data.OrderBy(o => o.X);
 			int dataPointCount = data.Count();
 
 			double? thresholdStart = null;
@@ -36,13 +36,13 @@ namespace EVADE.Plugins
 			for (int i = 0; i < dataPointCount; i++)
 			{
 				DataPoint prevPoint = null;
-				DataPoint curPoint = dataArray.ElementAt(i);
+				DataPoint curPoint = sortedData.ElementAt(i);
 
 				if (i == 0)
 				{
-					prevPoint = dataArray.ElementAt(i);
+					prevPoint = sortedData.ElementAt(i);
 				}
-				else { prevPoint = dataArray.ElementAt(i - 1); }
+				else { prevPoint = sortedData.ElementAt(i - 1); }
 
 				if (curPoint.Y > threshold)
 				{
@@ -65,7 +65,7 @@ namespace EVADE.Plugins
 				}
 			}
 			// A period still above at the last point ends there, as the first point pairs with itself.
-			if (thresholdStart != null) { timeFragments.Add(dataArray.Last().X - thresholdStart.Value); }
+			if (thresholdStart != null) { timeFragments.Add(sortedData.Last().X - thresholdStart.Value); }
 
 			// Fragment lengths are X differences, read as seconds.
 			var sumFragments = TimeSpan.FromSeconds(timeFragments.Sum());
