@@ -102,8 +102,7 @@ namespace EVADE.Plugins.Importer.HD7204 {
             // fields, because the decimal mark matched the delimiter; rejoin them with the chosen
             // decimal separator, e.g. "21" and "5" become "21,5".
             if(reader.Parser.Record.Length == 5) {
-                string decimalPoint = culture.DecimalSeperator;
-                s = s + decimalPoint + reader[3];
+                s = s + culture.DecimalSeperator + reader[3];
             }
 
             if(!ParseHelpers.ParseDataPoint(s, out d, culture)) {
