@@ -21,8 +21,8 @@ namespace EVADE.Plugins.Importer.LegacyUniversal
         public int CompareTo(object obj)
         {
             // The cast throws if obj is not a FileVals, including when it is null.
-            FileVals test = (FileVals)obj;
-            return this.DecAvg.CompareTo(test.DecAvg);
+            FileVals other = (FileVals)obj;
+            return this.DecAvg.CompareTo(other.DecAvg);
         }
     }
 
