@@ -105,17 +105,17 @@ namespace EVADE.Plugins
 
             foreach (string strThisLine in dataOnly)
             {
-                FileVals db = new FileVals();
+                FileVals reading = new FileVals();
                 string[] fields = strThisLine.Split(',');
-                db.Point = Convert.ToInt32(fields[0], _culture);
+                reading.Point = Convert.ToInt32(fields[0], _culture);
                 // Seconds is the row index times the sampling period, not the logged time.
-                db.Seconds = _arlReadings.Count * intSamplingPeriod;
-                db.DecAvg = Convert.ToDecimal(fields[3].Trim(), _culture);
-                db.Time = fields[2].Trim();
-                db.Date = fields[1].Trim();
+                reading.Seconds = _arlReadings.Count * intSamplingPeriod;
+                reading.DecAvg = Convert.ToDecimal(fields[3].Trim(), _culture);
+                reading.Time = fields[2].Trim();
+                reading.Date = fields[1].Trim();
                 // CombinedTime, not Seconds, drives the X values returned by ImportData.
-                db.CombinedTime = DateTime.Parse(db.Date, _culture) + TimeSpan.Parse(db.Time, _culture);
-                _arlReadings.Add(db);
+                reading.CombinedTime = DateTime.Parse(reading.Date, _culture) + TimeSpan.Parse(reading.Time, _culture);
+                _arlReadings.Add(reading);
 
             }
 
