@@ -127,11 +127,11 @@ namespace EVADE.Plugins
             decimal decMax = 0;
             foreach (string strThisLine in lstData)
             {
-                decimal decTest = Convert.ToDecimal(strThisLine.Split(',')[3], _culture);
+                decimal decValue = Convert.ToDecimal(strThisLine.Split(',')[3], _culture);
                 // decMax starts at 0, so a file with only negative values returns 0.
-                if (!(decTest <= decMax))
+                if (!(decValue <= decMax))
                 {
-                    decMax = decTest;
+                    decMax = decValue;
                 }
             }
             return decMax;
