@@ -158,13 +158,13 @@ namespace EVADE.Plugins
         {   
             List<string> lstData = new List<string>();
             // FileShare.None makes opening fail while another process has the file open.
-            using (System.IO.FileStream arrm = new System.IO.FileStream(strThisFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+            using (System.IO.FileStream fileIn = new System.IO.FileStream(strThisFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
             {
-                using (System.IO.StreamReader arrmReader = new System.IO.StreamReader(arrm))
+                using (System.IO.StreamReader smrReader = new System.IO.StreamReader(fileIn))
                 {
                     // The first line is read before the loop, and the loop stops at the first
                     // empty line or at the end of the file.
-                    string readLine = arrmReader.ReadLine()?.Trim();
+                    string readLine = smrReader.ReadLine()?.Trim();
                     while (!string.IsNullOrEmpty(readLine))
                     {
                         if (readLine?.Split(',').Length == 4)
@@ -182,7 +182,7 @@ namespace EVADE.Plugins
                             // intFileLine counts the lines read up to and including the next
                             // four-field line; a value of 1 means exactly one bad line came before
                             // it.
-                            string nextGoodLine = ReturnNextUniversalGoodLine(arrmReader, ref intFileLine);
+                            string nextGoodLine = ReturnNextUniversalGoodLine(smrReader, ref intFileLine);
                             // Bad lines at the end of the file have no later line to bridge to, so
                             // the data ends before them.
                             if (nextGoodLine == null)
@@ -202,7 +202,7 @@ namespace EVADE.Plugins
                                 throw new ImportException("The data file contains multiple, consecutive bad lines and cannot be used.");
                             }
                         }
-                        readLine = arrmReader.ReadLine()?.Trim();
+                        readLine = smrReader.ReadLine()?.Trim();
                     }
                 }
             }
