@@ -41,14 +41,14 @@ namespace EVADE.Plugins.Importer.Nanozen
         /// <returns></returns>
         public LogFileDetails ImportData()
         {
-            LogFileDetails i = new LogFileDetails();
+            LogFileDetails log = new LogFileDetails();
 
             string filename = "";
             // ImportData may run off the UI thread, and the text box can only be read on its
             // owning thread, so the path is fetched through the dispatcher.
             Application.Current.Dispatcher.Invoke(() => { filename = _view.fileName.Text; });
 
-            i.Name = Path.GetFileName(filename);
+            log.Name = Path.GetFileName(filename);
 
             if (!File.Exists(filename))
             {
@@ -80,17 +80,17 @@ namespace EVADE.Plugins.Importer.Nanozen
                     // "O2 (%)" gives "%".
                     Regex r = new Regex(@"(?<=\().+?(?=\))");
 
-                    i.Units = r.Match(second[2])?.Value;
+                    log.Units = r.Match(second[2])?.Value;
                 }
                 catch (Exception)
                 {
                     // A missing units line or fewer than three columns leaves Units empty instead
                     // of stopping the import.
-                    i.Units = "";
+                    log.Units = "";
                 }
 
                 // Create a new list for the data.
-                i.Data = new List<DataPoint>();
+                log.Data = new List<DataPoint>();
 
                 DateTime? start = null;
 
@@ -144,15 +144,15 @@ namespace EVADE.Plugins.Importer.Nanozen
 
                     // X is seconds since the first reading, for example 10:00:00 then 10:00:05
                     // gives 0 and 5.
-                    i.Data.Add(new DataPoint((time - start.Value).TotalSeconds, value));
+                    log.Data.Add(new DataPoint((time - start.Value).TotalSeconds, value));
                 }
 
-                if (!i.Data.Any())
+                if (!log.Data.Any())
                     throw new ImportException("The file appears to be in the correct format but does not contain any data.");
-                i.Duration = TimeSpan.FromSeconds(i.Data.Max(m => m.X));
+                log.Duration = TimeSpan.FromSeconds(log.Data.Max(m => m.X));
             }
 
-            return i;
+            return log;
         }
 
         private DateTime parseTime(string v)
