@@ -25,11 +25,9 @@ namespace EVADE.Plugins.Importer.Nanozen
             };
 
 
-            var result = dialog.ShowDialog();
-
             // ShowDialog returns a nullable bool, and a cancelled dialog leaves the current path
             // unchanged.
-            if (result == true)
+            if (dialog.ShowDialog() == true)
             {
                 fileName.Text = dialog.FileName;
             }
