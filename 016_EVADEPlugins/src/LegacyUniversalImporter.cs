@@ -105,17 +105,17 @@ namespace EVADE.Plugins
 
             foreach (string strThisLine in dataOnly)
             {
-                FileVals db = new FileVals();
+                FileVals reading = new FileVals();
                 string[] fields = strThisLine.Split(',');
-                db.Point = Convert.ToInt32(fields[0], _culture);
+                reading.Point = Convert.ToInt32(fields[0], _culture);
                 // Seconds is the row index times the sampling period, not the logged time.
-                db.Seconds = _arlReadings.Count * intSamplingPeriod;
-                db.DecAvg = Convert.ToDecimal(fields[3].Trim(), _culture);
-                db.Time = fields[2].Trim();
-                db.Date = fields[1].Trim();
+                reading.Seconds = _arlReadings.Count * intSamplingPeriod;
+                reading.DecAvg = Convert.ToDecimal(fields[3].Trim(), _culture);
+                reading.Time = fields[2].Trim();
+                reading.Date = fields[1].Trim();
                 // CombinedTime, not Seconds, drives the X values returned by ImportData.
-                db.CombinedTime = DateTime.Parse(db.Date, _culture) + TimeSpan.Parse(db.Time, _culture);
-                _arlReadings.Add(db);
+                reading.CombinedTime = DateTime.Parse(reading.Date, _culture) + TimeSpan.Parse(reading.Time, _culture);
+                _arlReadings.Add(reading);
 
             }
 
@@ -127,11 +127,11 @@ namespace EVADE.Plugins
             decimal decMax = 0;
             foreach (string strThisLine in lstData)
             {
-                decimal decTest = Convert.ToDecimal(strThisLine.Split(',')[3], _culture);
+                decimal decValue = Convert.ToDecimal(strThisLine.Split(',')[3], _culture);
                 // decMax starts at 0, so a file with only negative values returns 0.
-                if (!(decTest <= decMax))
+                if (!(decValue <= decMax))
                 {
-                    decMax = decTest;
+                    decMax = decValue;
                 }
             }
             return decMax;
@@ -158,13 +158,13 @@ namespace EVADE.Plugins
         {   
             List<string> lstData = new List<string>();
             // FileShare.None makes opening fail while another process has the file open.
-            using (System.IO.FileStream arrm = new System.IO.FileStream(strThisFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+            using (System.IO.FileStream fileIn = new System.IO.FileStream(strThisFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
             {
-                using (System.IO.StreamReader arrmReader = new System.IO.StreamReader(arrm))
+                using (System.IO.StreamReader smrReader = new System.IO.StreamReader(fileIn))
                 {
                     // The first line is read before the loop, and the loop stops at the first
                     // empty line or at the end of the file.
-                    string readLine = arrmReader.ReadLine()?.Trim();
+                    string readLine = smrReader.ReadLine()?.Trim();
                     while (!string.IsNullOrEmpty(readLine))
                     {
                         if (readLine?.Split(',').Length == 4)
@@ -182,7 +182,7 @@ namespace EVADE.Plugins
                             // intFileLine counts the lines read up to and including the next
                             // four-field line; a value of 1 means exactly one bad line came before
                             // it.
-                            string nextGoodLine = ReturnNextUniversalGoodLine(arrmReader, ref intFileLine);
+                            string nextGoodLine = ReturnNextUniversalGoodLine(smrReader, ref intFileLine);
                             // Bad lines at the end of the file have no later line to bridge to, so
                             // the data ends before them.
                             if (nextGoodLine == null)
@@ -202,7 +202,7 @@ namespace EVADE.Plugins
                                 throw new ImportException("The data file contains multiple, consecutive bad lines and cannot be used.");
                             }
                         }
-                        readLine = arrmReader.ReadLine()?.Trim();
+                        readLine = smrReader.ReadLine()?.Trim();
                     }
                 }
             }
