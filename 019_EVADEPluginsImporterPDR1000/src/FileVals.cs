@@ -21,9 +21,9 @@ namespace EVADE.Plugins.Importer.PDR1000
         public int CompareTo(object obj)
         {
             // Throws if obj is not a FileVals, and a null obj throws too.
-            FileVals b = (FileVals)obj;
+            FileVals other = (FileVals)obj;
 
-            return this.DecAvg.CompareTo(b.DecAvg);
+            return this.DecAvg.CompareTo(other.DecAvg);
         }
     }
 }
