@@ -182,7 +182,7 @@ public class PDR1500Parser : IDataImporter
 
     private DetailsVals ExtractPDR1500Details(string[] strArrayHeader)
     {
-        DetailsVals udtTemp = new();
+        DetailsVals udtDetails = new();
 
         string strTemp = FindStringInArray(strArrayHeader, "PDR");
         strTemp = strTemp.Replace('"', ' ');
@@ -190,7 +190,7 @@ public class PDR1500Parser : IDataImporter
         if (strTemp != "")
         {
             string[] strbits = strTemp.Split(',');
-            udtTemp.Model = strbits[1].Trim();
+            udtDetails.Model = strbits[1].Trim();
         }
 
         strTemp = FindStringInArray(strArrayHeader, "Log Period");
@@ -202,7 +202,7 @@ public class PDR1500Parser : IDataImporter
             string[] datebits = strbits[1].Split(':');
             // The interval is read as h:m:s. For example, "01:01:30" gives 3600*1 + 60*1 + 30 = 3690
             // seconds.
-            udtTemp.LogInterval = (3600 * Convert.ToInt32(datebits[0].Trim(), _culture)) + (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
+            udtDetails.LogInterval = (3600 * Convert.ToInt32(datebits[0].Trim(), _culture)) + (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
         }
 
         strTemp = FindStringInArray(strArrayHeader, "Start Date");
@@ -211,7 +211,7 @@ public class PDR1500Parser : IDataImporter
         if (strTemp != "")
         {
             string[] strbits = strTemp.Split(',');
-            udtTemp.StartDate = strbits[1].Trim();
+            udtDetails.StartDate = strbits[1].Trim();
         }
 
         strTemp = FindStringInArray(strArrayHeader, Convert.ToChar(34, _culture) + "Number");
@@ -220,7 +220,7 @@ public class PDR1500Parser : IDataImporter
         if (strTemp != "")
         {
             string[] strbits = strTemp.Split(',');
-            udtTemp.PointCount = Convert.ToInt32(strbits[1].Trim(), _culture);
+            udtDetails.PointCount = Convert.ToInt32(strbits[1].Trim(), _culture);
         }
 
         strTemp = FindStringInArray(strArrayHeader, "Max STEL");
@@ -229,7 +229,7 @@ public class PDR1500Parser : IDataImporter
         if (strTemp != "")
         {
             string[] strbits = strTemp.Split(',');
-            udtTemp.MaxYValue = Convert.ToDecimal(strbits[1].Trim(), _culture);
+            udtDetails.MaxYValue = Convert.ToDecimal(strbits[1].Trim(), _culture);
         }
 
 
@@ -239,10 +239,10 @@ public class PDR1500Parser : IDataImporter
         if (strTemp != "")
         {
             string[] strbits = strTemp.Split(',');
-            udtTemp.Units = strbits[1].Trim();
+            udtDetails.Units = strbits[1].Trim();
         }
 
-        return udtTemp;
+        return udtDetails;
     }
 
     private string FindStringInArray(string[] strArrayHeader, string strWhat)
