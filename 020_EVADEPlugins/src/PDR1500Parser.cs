@@ -154,17 +154,17 @@ public class PDR1500Parser : IDataImporter
         // The header is held in at most 30 slots, with slot 0 taken by the identifier.
         string[] strArrayHeader = new string[30];
         strArrayHeader[0] = strIDNum;
-        string strTemp = smrReader?.ReadLine();
+        string strLine = smrReader?.ReadLine();
 
-        if (strTemp != null)
+        if (strLine != null)
         {
             int intLine = 1;
 
-            while (strTemp != null && !strTemp.StartsWith(strLineBeginningWith))
+            while (strLine != null && !strLine.StartsWith(strLineBeginningWith))
             {
-                strArrayHeader[intLine] = strTemp;
+                strArrayHeader[intLine] = strLine;
                 intLine++;
-                strTemp = smrReader.ReadLine();
+                strLine = smrReader.ReadLine();
                 // Stops after 29 header lines even if the "record," line has not been reached.
                 if (intLine > 30)
                     break;
@@ -173,7 +173,7 @@ public class PDR1500Parser : IDataImporter
             // Also stores the "record," line (or null at end of file) at index intLine; the Resize
             // below then cuts it off. When the break above fires, intLine is 31 and this index is
             // past the end of the array.
-            strArrayHeader[intLine] = strTemp;
+            strArrayHeader[intLine] = strLine;
             Array.Resize(ref strArrayHeader, intLine);
         }
 
@@ -184,61 +184,61 @@ public class PDR1500Parser : IDataImporter
     {
         DetailsVals udtDetails = new();
 
-        string strTemp = FindStringInArray(strArrayHeader, "PDR");
-        strTemp = strTemp.Replace('"', ' ');
+        string strLine = FindStringInArray(strArrayHeader, "PDR");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             udtDetails.Model = strbits[1].Trim();
         }
 
-        strTemp = FindStringInArray(strArrayHeader, "Log Period");
-        strTemp = strTemp.Replace('"', ' ');
+        strLine = FindStringInArray(strArrayHeader, "Log Period");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             string[] datebits = strbits[1].Split(':');
             // The interval is read as h:m:s. For example, "01:01:30" gives 3600*1 + 60*1 + 30 = 3690
             // seconds.
             udtDetails.LogInterval = (3600 * Convert.ToInt32(datebits[0].Trim(), _culture)) + (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
         }
 
-        strTemp = FindStringInArray(strArrayHeader, "Start Date");
-        strTemp = strTemp.Replace('"', ' ');
+        strLine = FindStringInArray(strArrayHeader, "Start Date");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             udtDetails.StartDate = strbits[1].Trim();
         }
 
-        strTemp = FindStringInArray(strArrayHeader, Convert.ToChar(34, _culture) + "Number");
-        strTemp = strTemp.Replace('"', ' ');
+        strLine = FindStringInArray(strArrayHeader, Convert.ToChar(34, _culture) + "Number");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             udtDetails.PointCount = Convert.ToInt32(strbits[1].Trim(), _culture);
         }
 
-        strTemp = FindStringInArray(strArrayHeader, "Max STEL");
-        strTemp = strTemp.Replace('"', ' ');
+        strLine = FindStringInArray(strArrayHeader, "Max STEL");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             udtDetails.MaxYValue = Convert.ToDecimal(strbits[1].Trim(), _culture);
         }
 
 
-        strTemp = FindStringInArray(strArrayHeader, "Unit Name");
-        strTemp = strTemp.Replace('"', ' ');
+        strLine = FindStringInArray(strArrayHeader, "Unit Name");
+        strLine = strLine.Replace('"', ' ');
 
-        if (strTemp != "")
+        if (strLine != "")
         {
-            string[] strbits = strTemp.Split(',');
+            string[] strbits = strLine.Split(',');
             udtDetails.Units = strbits[1].Trim();
         }
 
