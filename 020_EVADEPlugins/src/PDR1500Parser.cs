@@ -199,10 +199,10 @@ public class PDR1500Parser : IDataImporter
         if (strLine != "")
         {
             string[] strbits = strLine.Split(',');
-            string[] datebits = strbits[1].Split(':');
+            string[] periodbits = strbits[1].Split(':');
             // The interval is read as h:m:s. For example, "01:01:30" gives 3600*1 + 60*1 + 30 = 3690
             // seconds.
-            udtDetails.LogInterval = (3600 * Convert.ToInt32(datebits[0].Trim(), _culture)) + (60 * Convert.ToInt32(datebits[1].Trim())) + Convert.ToInt32(datebits[2].Trim(), _culture);
+            udtDetails.LogInterval = (3600 * Convert.ToInt32(periodbits[0].Trim(), _culture)) + (60 * Convert.ToInt32(periodbits[1].Trim())) + Convert.ToInt32(periodbits[2].Trim(), _culture);
         }
 
         strLine = FindStringInArray(strArrayHeader, "Start Date");
