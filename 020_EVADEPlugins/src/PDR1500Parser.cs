@@ -326,15 +326,13 @@ public class PDR1500Parser : IDataImporter
 
     private string AverageDblString(string str1, string str2)
     {
-        double dblTemp = (Convert.ToDouble(str1, _culture) + Convert.ToDouble(str2, _culture)) / 2;
-        return dblTemp.ToString(_culture);
+        return ((Convert.ToDouble(str1, _culture) + Convert.ToDouble(str2, _culture)) / 2).ToString(_culture);
     }
 
     private string AverageIntString(string str1, string str2)
     {
         // Integer division truncates, so averaging 3 and 4 gives 3.
-        int intTemp = (Convert.ToInt32(str1, _culture) + Convert.ToInt32(str2, _culture)) / 2;
-        return intTemp.ToString();
+        return ((Convert.ToInt32(str1, _culture) + Convert.ToInt32(str2, _culture)) / 2).ToString();
     }
 
     /// <summary>
