@@ -455,7 +455,7 @@ namespace EVADE.Plugins.T10.T10Importer
 
                             string[] columns = readLine.Split(',');
                             string timeString = columns[0];
-                            TimeSpan timeStringTemp = TimeSpan.Parse(timeString);
+                            TimeSpan firstTime = TimeSpan.Parse(timeString);
                             // Converts hh:mm:ss.fff into seconds since midnight by position; for
                             // example "01:02:03.450" gives 3600 + 120 + 3 + 0.45 = 3723.45. Every
                             // data row is measured relative to the first one.
@@ -483,10 +483,10 @@ namespace EVADE.Plugins.T10.T10Importer
                             }
 
                             timeString = columns[0];
-                            TimeSpan timeStringTemp2 = TimeSpan.Parse(timeString);
+                            TimeSpan lastTime = TimeSpan.Parse(timeString);
                             // Duration is last row minus first row as time-of-day values, plus a day
                             // for a log that crosses midnight.
-                            lxFileDetails.Duration = timeStringTemp2.Subtract(timeStringTemp);
+                            lxFileDetails.Duration = lastTime.Subtract(firstTime);
                             if (lxFileDetails.Duration < TimeSpan.Zero)
                                 lxFileDetails.Duration += TimeSpan.FromDays(1);
 
