@@ -440,11 +440,11 @@ namespace EVADE.Plugins.T10.T10Importer
                     {
                         using (StreamReader readFile = new StreamReader(lxFileDetails.Name))
                         {
-                            var lengthT10 = readFile.BaseStream;
-                            var readLengthT10 = lengthT10.Length;
+                            var streamT10 = readFile.BaseStream;
+                            var readLengthT10 = streamT10.Length;
                             Dispatcher.Invoke(() =>
                             {
-                                ProgBar.Maximum = lengthT10.Length;
+                                ProgBar.Maximum = streamT10.Length;
                                 ImportProgress.IsOpen = true;
                             }, System.Windows.Threading.DispatcherPriority.Background);
                             string readLine = readFile.ReadLine();
@@ -478,7 +478,7 @@ namespace EVADE.Plugins.T10.T10Importer
                                     // row, so the progress bar follows the stream position as the
                                     // file is read.
                                     lxFileDetails.Data.Add(new DataPoint(newX, newY));
-                                    ProgBar.Value = lengthT10.Position;
+                                    ProgBar.Value = streamT10.Position;
                                 }, System.Windows.Threading.DispatcherPriority.Background);
                             }
 
