@@ -441,7 +441,6 @@ namespace EVADE.Plugins.T10.T10Importer
                         using (StreamReader readFile = new StreamReader(lxFileDetails.Name))
                         {
                             var streamT10 = readFile.BaseStream;
-                            var readLengthT10 = streamT10.Length;
                             Dispatcher.Invoke(() =>
                             {
                                 ProgBar.Maximum = streamT10.Length;
