@@ -440,11 +440,10 @@ namespace EVADE.Plugins.T10.T10Importer
                     {
                         using (StreamReader readFile = new StreamReader(lxFileDetails.Name))
                         {
-                            var lengthT10 = readFile.BaseStream;
-                            var readLengthT10 = lengthT10.Length;
+                            var streamT10 = readFile.BaseStream;
                             Dispatcher.Invoke(() =>
                             {
-                                ProgBar.Maximum = lengthT10.Length;
+                                ProgBar.Maximum = streamT10.Length;
                                 ImportProgress.IsOpen = true;
                             }, System.Windows.Threading.DispatcherPriority.Background);
                             string readLine = readFile.ReadLine();
@@ -455,7 +454,7 @@ namespace EVADE.Plugins.T10.T10Importer
 
                             string[] columns = readLine.Split(',');
                             string timeString = columns[0];
-                            TimeSpan timeStringTemp = TimeSpan.Parse(timeString);
+                            TimeSpan firstTime = TimeSpan.Parse(timeString);
                             // Converts hh:mm:ss.fff into seconds since midnight by position; for
                             // example "01:02:03.450" gives 3600 + 120 + 3 + 0.45 = 3723.45. Every
                             // data row is measured relative to the first one.
@@ -478,15 +477,15 @@ namespace EVADE.Plugins.T10.T10Importer
                                     // row, so the progress bar follows the stream position as the
                                     // file is read.
                                     lxFileDetails.Data.Add(new DataPoint(newX, newY));
-                                    ProgBar.Value = lengthT10.Position;
+                                    ProgBar.Value = streamT10.Position;
                                 }, System.Windows.Threading.DispatcherPriority.Background);
                             }
 
                             timeString = columns[0];
-                            TimeSpan timeStringTemp2 = TimeSpan.Parse(timeString);
+                            TimeSpan lastTime = TimeSpan.Parse(timeString);
                             // Duration is last row minus first row as time-of-day values, plus a day
                             // for a log that crosses midnight.
-                            lxFileDetails.Duration = timeStringTemp2.Subtract(timeStringTemp);
+                            lxFileDetails.Duration = lastTime.Subtract(firstTime);
                             if (lxFileDetails.Duration < TimeSpan.Zero)
                                 lxFileDetails.Duration += TimeSpan.FromDays(1);
 
