@@ -63,7 +63,9 @@ namespace EVADE.Messaging
         public static string OpenAddBookmark = Guid.NewGuid().ToString();
         public static string OpenBookmarkGeneration = Guid.NewGuid().ToString();
         public static string OpenChannelEditor = Guid.NewGuid().ToString();
+        public static string OpenLogOptions = Guid.NewGuid().ToString();
         public static string OpenNewAnalysis = Guid.NewGuid().ToString();
+        public static string OpenVideoOptions = Guid.NewGuid().ToString();
         public static string Pause = Guid.NewGuid().ToString();
         public static string Play = Guid.NewGuid().ToString();
         public static string ProjectDurationChanged = Guid.NewGuid().ToString();

@@ -44,7 +44,7 @@ Messages.ZoomFit));
         {
             MainViewModel.CurrentChannel = Channel;
             Messenger.Send(new NotificationMessage<LogChannelViewModel>(this,
-Messages.CloseLogOptions));
+Messages.OpenLogOptions));
         });
         OpenAddBookmark = new RelayCommand(OpenAddBookmarkWindow);
         OpenBookmarkGeneration = new RelayCommand(OpenBookmarkGenerationWindow);

@@ -19,7 +19,7 @@ public class VideoChannelViewModel : ChannelViewModel
         {
             MainViewModel.CurrentChannel = Channel;
             // The channel's view opens its options window on this message.
-            Messenger.Send(new NotificationMessage<VideoChannelViewModel>(this, Messages.CloseVideoOptions));
+            Messenger.Send(new NotificationMessage<VideoChannelViewModel>(this, Messages.OpenVideoOptions));
         });
     }
 

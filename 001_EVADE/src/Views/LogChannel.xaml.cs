@@ -30,7 +30,7 @@ public partial class LogChannel : UserControl
     {
         // Every channel gets every message, so each one reacts only when the content is its own
         // DataContext.
-        if (message.Notification == Messages.CloseLogOptions && message.Content == this.DataContext)
+        if (message.Notification == Messages.OpenLogOptions && message.Content == this.DataContext)
         {
             LogOptions options = new()
             {

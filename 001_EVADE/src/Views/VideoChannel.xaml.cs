@@ -92,7 +92,7 @@ namespace EVADE.Views
 
         private void HandleMessage(NotificationMessage<VideoChannelViewModel> message)
         {
-            if (message.Notification == Messages.CloseVideoOptions)
+            if (message.Notification == Messages.OpenVideoOptions)
             {
                 // Every channel gets this message; only the channel whose own view model was sent
                 // opens the dialog.

@@ -12,7 +12,7 @@ namespace EVADE.Views
         public VideoOptions()
         {
             InitializeComponent();
-            // Closes on a plain string CloseVideoOptions message; channels hear the same name
+            // Closes on a plain string CloseVideoOptions message; channels hear OpenVideoOptions
             // through their own message type.
             Messenger.Register<VideoOptions, string>(this, (r, m) => r.HandleMesasge(m));
             Unloaded += this.VideoOptions_Unloaded;
