@@ -222,7 +222,7 @@ namespace EVADE
                         {
                             // Only an exact X match counts, so a 90 s bookmark matches X == 90.0
                             // but not 90.04.
-                            var point = ((Model.LogSegment)lc.Segments.OfType<Model.LogSegment>().First()).Data.FirstOrDefault(q => q.X == b.Time.TotalSeconds);
+                            var point = lc.Segments.OfType<Model.LogSegment>().First().Data.FirstOrDefault(q => q.X == b.Time.TotalSeconds);
 
                             if (point != null)
                             {

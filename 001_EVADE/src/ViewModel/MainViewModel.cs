@@ -1198,7 +1198,7 @@ namespace EVADE.ViewModel
                     Data = (List<DataPoint>)message.Content.Value,
                     Analysis = message.Content,
                     Id = message.Content.Id,
-                    ParentViewModel = (LogChannelViewModel)_windowViewModels.OfType<LogChannelViewModel>().FirstOrDefault(q => q.Channel == CurrentChannel)
+                    ParentViewModel = _windowViewModels.OfType<LogChannelViewModel>().FirstOrDefault(q => q.Channel == CurrentChannel)
 
                 };
                 WindowViewModels.Add(vm);
