@@ -1385,55 +1385,55 @@ namespace EVADE.ViewModel
                               "dui non dignissim."
             });
 
-            VideoChannel ch3 = new VideoChannel();
+            VideoChannel aviChannel = new VideoChannel();
 
-            ch3.ChannelName = "AVI channel";
+            aviChannel.ChannelName = "AVI channel";
 
-            ch3.Segments.Add(new VideoSegment
+            aviChannel.Segments.Add(new VideoSegment
             {
                 Duration = new TimeSpan(0, 3, 32),
                 FileLocation = @"\\fileserver.example\project\SAMPLE_TEST\EVADE files\Dust\Universal.avi"
             });
 
-            ch3.Segments.Add(new VideoSegment
+            aviChannel.Segments.Add(new VideoSegment
             {
                 Duration = new TimeSpan(0, 1, 21),
                 Offset = new TimeSpan(0, 3, 32),
                 FileLocation = @"\\fileserver.example\project\SAMPLE_TEST\EVADE files\Dust\EVADE_Sample.avi"
             });
 
-            CurrentProject.Channels.Add(ch3);
-            VideoChannel ch4 = new VideoChannel();
+            CurrentProject.Channels.Add(aviChannel);
+            VideoChannel wmvChannel = new VideoChannel();
 
-            ch4.ChannelName = "WMV channel";
+            wmvChannel.ChannelName = "WMV channel";
 
-            ch4.Segments.Add(new VideoSegment
+            wmvChannel.Segments.Add(new VideoSegment
             {
                 Duration = new TimeSpan(0, 3, 32),
                 FileLocation = @"\\fileserver.example\project\SAMPLE_TEST\EVADE files\Dust\Universal.wmv"
             });
 
-            ch4.Segments.Add(new VideoSegment
+            wmvChannel.Segments.Add(new VideoSegment
             {
                 Duration = new TimeSpan(0, 1, 21),
                 Offset = new TimeSpan(0, 3, 32),
                 FileLocation = @"\\fileserver.example\project\SAMPLE_TEST\EVADE files\Dust\EVADE_Sample.wmv"
             });
 
-            CurrentProject.Channels.Add(ch4);
+            CurrentProject.Channels.Add(wmvChannel);
 
-            VideoChannel ch5 = new VideoChannel();
+            VideoChannel noiseChannel = new VideoChannel();
 
-            ch5.ChannelName = "Noise channel (no audio)";
+            noiseChannel.ChannelName = "Noise channel (no audio)";
 
-            ch5.Segments.Add(new VideoSegment
+            noiseChannel.Segments.Add(new VideoSegment
             {
                 Duration = new TimeSpan(0, 15, 25),
                 FileLocation = @"\\fileserver.example\project\SAMPLE_TEST\EVADE files\Noise\patnoise.AVI"
             });
 
 
-            CurrentProject.Channels.Add(ch5);
+            CurrentProject.Channels.Add(noiseChannel);
 
             LogChannel logCh = new LogChannel();
             logCh.Units = "mg/m³";
