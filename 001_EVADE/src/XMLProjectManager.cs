@@ -173,10 +173,10 @@ namespace EVADE
                 if (lfd != null)
                 {
                     // With a factor of 2.5, a point (10, 4) becomes (10, 10); X is never scaled.
-                    var cf = from s in lfd.Data
-                             select new DataPoint { X = s.X, Y = s.Y * conversionFactor };
+                    var scaledPoints = from s in lfd.Data
+                                       select new DataPoint { X = s.X, Y = s.Y * conversionFactor };
 
-                    ls.Data = new ObservableCollection<DataPoint>(cf);
+                    ls.Data = new ObservableCollection<DataPoint>(scaledPoints);
                     ls.Duration = lfd.Duration;
                     lc.Units = lfd.Units;
                 }

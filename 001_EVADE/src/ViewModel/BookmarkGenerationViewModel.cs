@@ -54,9 +54,9 @@ public class BookmarkGenerationViewModel : EvadeObservableRecipient
         Metrics.TrackBookmarksGenerated();
         var bookmarks = FindPeaks(NumberOfBookmarksToGenerate.Value);
         if (bookmarks != null)
-            foreach (var x in bookmarks)
+            foreach (var bookmark in bookmarks)
                 // Added through PlaybackViewModel, which also refreshes Next and Previous.
-                Messenger.Send(new NotificationMessage<Bookmark>(x, Messages.AddBookmark));
+                Messenger.Send(new NotificationMessage<Bookmark>(bookmark, Messages.AddBookmark));
 
         Close();
     }

@@ -266,7 +266,7 @@ namespace EVADE.ViewModel
             //main playback loop
             playbackTimer = new DispatcherTimer();
             playbackTimer.Interval = new TimeSpan(0, 0, 0, 0, UPDATE_INTERVAL_MS);
-            playbackTimer.Tick += (a, b) =>
+            playbackTimer.Tick += (sender, e) =>
             {
                 if (isPlaying)
                 {
@@ -302,7 +302,7 @@ namespace EVADE.ViewModel
             //sync timer
             syncTimer = new DispatcherTimer();
             syncTimer.Interval = new TimeSpan(0, 0, 0, 0, SYNC_INTERVAL_MS);
-            syncTimer.Tick += (a, b) =>
+            syncTimer.Tick += (sender, e) =>
             {
                 //only sync if playing, otherwise packets fight back and forth
                 if (isPlaying)
@@ -519,8 +519,8 @@ namespace EVADE.ViewModel
 
         private void DeleteBookmark()
         {
-            var message = new DialogParameters() { Title = "Delete Bookmark?", Message = "Are you sure you want to delete this bookmark?" };
-            Messenger.Send(new NotificationMessageWithCallback<DialogParameters>(message, Messages.Confirm, () =>
+            var parameters = new DialogParameters() { Title = "Delete Bookmark?", Message = "Are you sure you want to delete this bookmark?" };
+            Messenger.Send(new NotificationMessageWithCallback<DialogParameters>(parameters, Messages.Confirm, () =>
             {
                 // This runs only if the user confirms. SelectedBookmark is read when the callback
                 // runs, not when the dialog opened.
