@@ -4,9 +4,7 @@ using System.Windows.Input;
 
 using CommunityToolkit.Mvvm.Messaging;
 
-#nullable disable
 using Ioc = CommunityToolkit.Mvvm.DependencyInjection.Ioc;
-#nullable enable
 
 namespace EVADE.Views
 {
@@ -28,7 +26,7 @@ namespace EVADE.Views
         private void grdBookmarks_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Only a UIElement source can move focus; any other source leaves Enter to the grid.
-            UIElement? originSource = e.OriginalSource as UIElement;
+            UIElement originSource = e.OriginalSource as UIElement;
 
             if (e.Key == Key.Enter && originSource != null)
             {

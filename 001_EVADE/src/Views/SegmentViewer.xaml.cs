@@ -63,7 +63,7 @@ namespace EVADE.Views
         /// Static, so every SegmentViewer instance shares a single selected border. Selecting a
         /// segment in one viewer suppresses hover colouring for that border everywhere.
         /// </summary>
-        private static Border? _selectedElement;
+        private static Border _selectedElement;
         private bool _dragging;
         private Point _initMousePositionInBorder;
 

@@ -101,7 +101,7 @@ namespace EVADE.Views
             locator.Playback.PropertyChanged += Playback_PropertyChanged;
         }
 
-        private void Playback_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Playback_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(PlaybackViewModel.ElapsedTime))
                 scrollIntoView();
