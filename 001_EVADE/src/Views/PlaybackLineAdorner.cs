@@ -72,22 +72,22 @@ namespace EVADE.Views
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            SolidColorBrush pen;
+            SolidColorBrush brush;
             // FindResource throws when the brush key is not found, so a green brush is used
             // instead.
             try
             {
-                pen = (SolidColorBrush)FindResource("PlaybackLineBrush");
+                brush = (SolidColorBrush)FindResource("PlaybackLineBrush");
 
             }
             catch (Exception)
             {
-                pen = new SolidColorBrush(Colors.Green);
+                brush = new SolidColorBrush(Colors.Green);
             }
-            Pen p= new Pen(pen, 1);
+            Pen pen= new Pen(brush, 1);
             // A frozen pen cannot be modified, which lets WPF skip change tracking for it during
             // rendering.
-            p.Freeze();
+            pen.Freeze();
             // Seconds from the zero point scaled to pixels, e.g. TotalSeconds 12, ZeroSeconds 2,
             // Zoom 50 gives x = 500. Times before ZeroSeconds give a negative x.
             var position = (TotalSeconds - ZeroSeconds) * Zoom;
@@ -95,7 +95,7 @@ namespace EVADE.Views
             // Uses DesiredSize rather than ActualHeight, so the line spans the height the element
             // measured to.
             var end = new Point(position,AdornedElement.DesiredSize.Height);
-            drawingContext.DrawLine(p, start, end);
+            drawingContext.DrawLine(pen, start, end);
         }
     }
 }
