@@ -34,21 +34,21 @@ namespace EVADE.Views
                     var existingLogChannelVMs = layout.Descendents().OfType<LayoutAnchorable>().Where(q => 
                         q.Content is LogChannelViewModel);
                     var parentVm = ((LogChannelAnalysisViewModel)content).LogChannelViewModel;
-                    var pane = existingLogChannelVMs.FirstOrDefault(q => q.Content == parentVm);
+                    var parentAnchorable = existingLogChannelVMs.FirstOrDefault(q => q.Content == parentVm);
                     // If the parent log channel is not docked, returning false leaves placement to
                     // AvalonDock.
-                    if (pane is null)
+                    if (parentAnchorable is null)
                     {
                         return false;
                     }
-                    var parentanchorable = pane.FindParent<LayoutAnchorablePane>();
+                    var parentPane = parentAnchorable.FindParent<LayoutAnchorablePane>();
                     // An auto-hidden parent sits in an anchor group, not a pane, so AvalonDock
                     // places the new view itself.
-                    if (parentanchorable is null)
+                    if (parentPane is null)
                     {
                         return false;
                     }
-                    parentanchorable.Children.Add(anchorableToShow);
+                    parentPane.Children.Add(anchorableToShow);
                     return true;
                 }
                 else if (content is DerivedChannelViewModel && string.IsNullOrEmpty(anchorableToShow.ContentId))//take care of derivedchannels
@@ -56,26 +56,26 @@ namespace EVADE.Views
                     var existingChannelVMs = layout.Descendents().OfType<LayoutAnchorable>().Where(q => q.Content
                     is LogChannelViewModel);
                     // The "as" cast yields null for a parent that is not a LogChannelViewModel, so
-                    // no pane matches and the method returns false.
+                    // no anchorable matches and the method returns false.
                     var parentVm = ((DerivedChannelViewModel)content).ParentViewModel as LogChannelViewModel;
-                    var pane = existingChannelVMs.FirstOrDefault(q => q.Content == parentVm);
-                    if (pane is null)
+                    var parentAnchorable = existingChannelVMs.FirstOrDefault(q => q.Content == parentVm);
+                    if (parentAnchorable is null)
                     {
                         return false;
                     }
-                    var parentanchorable = pane.FindParent<LayoutAnchorablePane>();
-                    if (parentanchorable is null)
+                    var parentPane = parentAnchorable.FindParent<LayoutAnchorablePane>();
+                    if (parentPane is null)
                     {
                         return false;
                     }
-                    parentanchorable.Children.Add(anchorableToShow);
+                    parentPane.Children.Add(anchorableToShow);
                     return true;
                 }
 
             }
             else
             {
-                LayoutAnchorablePaneGroup targetPane = null;
+                LayoutAnchorablePaneGroup targetGroup = null;
 
                 var anchorablePaneGroups = layout.Descendents().OfType<LayoutAnchorablePaneGroup>();
 
@@ -110,19 +110,19 @@ namespace EVADE.Views
                 // which is the new group when one was just appended.
                 if (content is ProjectEditorViewModel || content is PlaybackViewModel)
                 {
-                    targetPane =  layout.Descendents().OfType<LayoutAnchorablePaneGroup>().FirstOrDefault();
+                    targetGroup =  layout.Descendents().OfType<LayoutAnchorablePaneGroup>().FirstOrDefault();
                 }
                 else
                 {
-                    targetPane = layout.Descendents().OfType<LayoutAnchorablePaneGroup>().LastOrDefault();
+                    targetGroup = layout.Descendents().OfType<LayoutAnchorablePaneGroup>().LastOrDefault();
                 }
-                if (targetPane is not null)
+                if (targetGroup is not null)
                 {
                     var pane = new LayoutAnchorablePane();
                     // Each anchorable gets its own new pane, so it does not share tabs with
                     // existing content.
                     pane.Children.Add((LayoutAnchorable)anchorableToShow);
-                    targetPane.Children.Add(pane);
+                    targetGroup.Children.Add(pane);
                     return true;
                 }
             }
