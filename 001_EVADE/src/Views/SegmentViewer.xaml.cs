@@ -186,9 +186,9 @@ namespace EVADE.Views
 
         private void editChannel_Click(object sender, RoutedEventArgs e)
         {
-            var project = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
+            var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(project, Messages.OpenChannelEditor);
+            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(channel, Messages.OpenChannelEditor);
             Messenger.Send(msg);
         }
 
@@ -196,8 +196,8 @@ namespace EVADE.Views
         {
             var channel = (((FrameworkElement)sender).DataContext as Segment)?.Channel;
 
-            var project = Ioc.Default.GetService<ProjectEditorViewModel>();
-            project.AddSegment(channel);
+            var projectEditor = Ioc.Default.GetService<ProjectEditorViewModel>();
+            projectEditor.AddSegment(channel);
         }
 
         private void removeSegment_Click(object sender, RoutedEventArgs e)
@@ -221,9 +221,9 @@ namespace EVADE.Views
 
         private void deleteChannel_Click(object sender, RoutedEventArgs e)
         {
-            var project = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
+            var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(project, Messages.DeleteChannel);
+            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(channel, Messages.DeleteChannel);
             Messenger.Send(msg);
         }
     }
