@@ -6,7 +6,7 @@ namespace EVADE.Views
 {
     /// <summary>
     /// Maps a timeline point to a horizontal position for the current zoom. Values are point time,
-    /// total span, and optionally visible span and offset.
+    /// zoom, and optionally visible span and offset.
     /// </summary>
     public class ZoomValueConverter : IMultiValueConverter
     {
@@ -18,7 +18,7 @@ namespace EVADE.Views
         {
             double timeOfPoint = 0;
             double visibleTimeSpan = 0;
-            double totalTimeSpan = 0;
+            double zoom = 0;
             double offSet = 0;
 
             // A missing or non-double first or second value counts as 0 instead of throwing.
@@ -33,11 +33,11 @@ namespace EVADE.Views
 
             try
             {
-                totalTimeSpan = (double)values[1];
+                zoom = (double)values[1];
             }
             catch (Exception)
             {
-                totalTimeSpan = 0;
+                zoom = 0;
             }
 
             if (values.Length > 2)
@@ -50,9 +50,9 @@ namespace EVADE.Views
                 offSet = (double)values[3] - 50;
             }
 
-            // Example: time 10, visible 4, total 2, values[3] 60 (offset 10) gives (10 - 4) * 2 -
+            // Example: time 10, visible 4, zoom 2, values[3] 60 (offset 10) gives (10 - 4) * 2 -
             // 10 = 2.
-            return ((timeOfPoint - visibleTimeSpan) * totalTimeSpan) - offSet;
+            return ((timeOfPoint - visibleTimeSpan) * zoom) - offSet;
         }
 
         public object[] ConvertBack(
