@@ -1035,25 +1035,25 @@ namespace EVADE.Views
 			double drawY = ValToScreenY(nearestY);
 
 			Point horizLeft = new Point(m_rGraph.Left, drawY);
-			Point horizRight;
+			Point vertEnd;
 			Point drawPoint = new Point(drawX, drawY);
 
 			// The vertical leg runs to the farther edge: to the bottom when the point is in the
 			// upper half, to the top otherwise. Each label sits at the midpoint of its leg.
 			if ((nearestY - m_wyMin) > (m_wyMax - m_wyMin) / 2)
 			{
-				horizRight = new Point(drawX, m_rGraph.Bottom);
+				vertEnd = new Point(drawX, m_rGraph.Bottom);
 			}
 			else
 			{
-				horizRight = new Point(drawX, m_rGraph.Top);
+				vertEnd = new Point(drawX, m_rGraph.Top);
 			}
 
 			dc.DrawLine(m_penNearest, horizLeft, drawPoint);
-			dc.DrawLine(m_penNearest, horizRight, drawPoint);
+			dc.DrawLine(m_penNearest, vertEnd, drawPoint);
 
 			Point txtY = new Point((horizLeft.X - drawPoint.X) / 2 + drawPoint.X, (horizLeft.Y - drawPoint.Y) / 2 + drawPoint.Y);
-			Point txtX = new Point((horizRight.X - drawPoint.X) / 2 + drawPoint.X, (horizRight.Y - drawPoint.Y) / 2 + drawPoint.Y);
+			Point txtX = new Point((vertEnd.X - drawPoint.X) / 2 + drawPoint.X, (vertEnd.Y - drawPoint.Y) / 2 + drawPoint.Y);
 
 			dc.DrawEllipse(m_penNearest.Brush, m_penNearest, drawPoint, 3, 3);
 
@@ -1168,14 +1168,14 @@ namespace EVADE.Views
 
 			bool drawEnvelope = false;
 			// Same per-sample pixel measure as in DrawGraph.
-			double PointDistancePx = (m_xData[1] - m_xData[0]) / (m_wxMax - m_wxMin) * m_rGraph.Width;
+			double sampleToPxSize = (m_xData[1] - m_xData[0]) / (m_wxMax - m_wxMin) * m_rGraph.Width;
 
 			const double MinimumDistancePx = 0.25;
 
 			// Below 0.25 px per sample (more than four samples per column) the min/max envelope is
 			// drawn under the mean line. Between 0.25 and 0.8 px only the envelope path is drawn,
 			// using the graph pen.
-			if (PointDistancePx < MinimumDistancePx)
+			if (sampleToPxSize < MinimumDistancePx)
 			{
 				drawEnvelope = true;
 			}
@@ -1218,11 +1218,11 @@ namespace EVADE.Views
 
 				// Samples are grouped by the pixel column their x rounds to. Each column gives one
 				// averaged point plus its screen-Y extremes, and x is snapped to that column.
-				int iCount = (int)Math.Round(xVal);
+				int iColumn = (int)Math.Round(xVal);
 				int iInnerCount = 1;
 
 				i++;
-				while (i < m_xData.Length && iCount == (int)Math.Round(ValToScreenX(m_xData[i])))
+				while (i < m_xData.Length && iColumn == (int)Math.Round(ValToScreenX(m_xData[i])))
 				{
 					double yNextVal = ValToScreenY(m_yData[i]);
 
@@ -1243,7 +1243,7 @@ namespace EVADE.Views
 
 				yValAccum /= iInnerCount;
 
-				pt.X = ptMax.X = ptMin.X = iCount;
+				pt.X = ptMax.X = ptMin.X = iColumn;
 				pt.Y = yValAccum;
 				ptMax.Y = yMaxVal;
 				ptMin.Y = yMinVal;
