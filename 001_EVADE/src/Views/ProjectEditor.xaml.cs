@@ -109,18 +109,18 @@ namespace EVADE.Views
             // constructor.
             var playbackLineAdorner = new PlaybackLineAdorner(channelDisplay);
             playbackLineAdorner.DataContext = ProjectEditorViewModel;
-            var binding = new Binding("MainViewModel.PlaybackViewModel.CurrentTimeInSeconds");
+            var currentTimeBinding = new Binding("MainViewModel.PlaybackViewModel.CurrentTimeInSeconds");
             // TwoWay lets the adorner write the current time back to the playback view model, as
             // well as follow it.
-            binding.Mode = BindingMode.TwoWay;
+            currentTimeBinding.Mode = BindingMode.TwoWay;
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.TotalSecondsProperty,
-                binding);
-            var binding2 = new Binding("MainViewModel.CurrentProject.EditorZoom");
+                currentTimeBinding);
+            var zoomBinding = new Binding("MainViewModel.CurrentProject.EditorZoom");
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.ZoomProperty,
-                binding2);
-            var binding3 = new Binding("MainViewModel.PlaybackViewModel.ZeroTime.TotalSeconds");
+                zoomBinding);
+            var zeroSecondsBinding = new Binding("MainViewModel.PlaybackViewModel.ZeroTime.TotalSeconds");
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.ZeroSecondsProperty,
-                binding3);
+                zeroSecondsBinding);
             AdornerLayer.GetAdornerLayer(channelDisplay).Add(playbackLineAdorner);
         }
 
