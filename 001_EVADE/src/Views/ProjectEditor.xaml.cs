@@ -171,14 +171,14 @@ namespace EVADE.Views
             }
             else if (message.Notification == Messages.AddLogFileToChannel)
             {
-                LogFileImportShell importer = new LogFileImportShell();
-                importer.Owner = Window.GetWindow(this);
-                importer.ShowDialog();
+                LogFileImportShell importLogFileShell = new LogFileImportShell();
+                importLogFileShell.Owner = Window.GetWindow(this);
+                importLogFileShell.ShowDialog();
                 // A null LogFileDetails means the import was cancelled, and the requester gets no
                 // callback.
-                if (importer.LogFileDetails != null)
+                if (importLogFileShell.LogFileDetails != null)
                 {
-                    message.Execute(importer.LogFileDetails);
+                    message.Execute(importLogFileShell.LogFileDetails);
                 }
             }
             else if (message.Notification == Messages.LocateMissingSegmentFile)
