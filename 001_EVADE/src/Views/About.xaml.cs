@@ -52,7 +52,7 @@ namespace EVADE.Views
                 {
                     // Takes the version attribute of the first child of the second top-level node,
                     // such as the root element after an XML declaration.
-                    buildNumString = manifest.ChildNodes[1].ChildNodes[0].Attributes.GetNamedItem("version").Value.ToString();
+                    buildNumString = manifest.ChildNodes[1].ChildNodes[0].Attributes.GetNamedItem("version").Value;
                 }
 
                 // If Version cannot parse the value, the catch returns the string as it was read.

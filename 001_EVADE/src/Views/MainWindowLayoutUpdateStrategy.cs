@@ -121,7 +121,7 @@ namespace EVADE.Views
                     var pane = new LayoutAnchorablePane();
                     // Each anchorable gets its own new pane, so it does not share tabs with
                     // existing content.
-                    pane.Children.Add((LayoutAnchorable)anchorableToShow);
+                    pane.Children.Add(anchorableToShow);
                     targetGroup.Children.Add(pane);
                     return true;
                 }

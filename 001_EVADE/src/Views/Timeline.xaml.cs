@@ -374,7 +374,7 @@ namespace EVADE.Views
                 zoom = 0;
             }
 
-            return new Thickness(System.Convert.ToDouble((segmentOffset + projectStart) * zoom), 0, 0, 0);
+            return new Thickness((segmentOffset + projectStart) * zoom, 0, 0, 0);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

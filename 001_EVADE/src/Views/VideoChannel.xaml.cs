@@ -96,7 +96,7 @@ namespace EVADE.Views
             {
                 // Every channel gets this message; only the channel whose own view model was sent
                 // opens the dialog.
-                if ((object)message.Content == DataContext)
+                if (message.Content == DataContext)
                 {
                     var options = new VideoOptions();
                     Ioc.Default.GetService<VideoChannelOptionsViewModel>().Initialize();
@@ -275,7 +275,7 @@ namespace EVADE.Views
 
         private void video_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
-            Logger.Log(Severity.Error, "There was an error while playing " + (video.Source == null ? "NO SOURCE" : video.Source.AbsoluteUri.ToString()) + " : " + e.ErrorException.Message, e.ErrorException);
+            Logger.Log(Severity.Error, "There was an error while playing " + (video.Source == null ? "NO SOURCE" : video.Source.AbsoluteUri) + " : " + e.ErrorException.Message, e.ErrorException);
 
             // On this media player failure the element is swapped for a fresh one that reloads the
             // current file.
@@ -288,7 +288,7 @@ namespace EVADE.Views
 
         private void video_MediaEnded(object sender, RoutedEventArgs e)
         {
-            Logger.Log(Severity.Information, "Media ended - " + video.Source.AbsoluteUri.ToString());
+            Logger.Log(Severity.Information, "Media ended - " + video.Source.AbsoluteUri);
             HideMedia();
         }
 
@@ -309,7 +309,7 @@ namespace EVADE.Views
             // The loading flag is cleared before the sync request so the seeks it triggers are not
             // dropped.
             busyIndicator.IsBusy = _videoLoading = false;
-            Logger.Log(Severity.Information, "Media opened - " + video.Source.AbsoluteUri.ToString());
+            Logger.Log(Severity.Information, "Media opened - " + video.Source.AbsoluteUri);
             ShowMedia();
             PlaybackViewModel.RequestSync();
         }
