@@ -308,8 +308,7 @@ namespace EVADE.Views
                             }
                         }
                     };
-                    var uri = new FixedUri(message.Content);
-                    hiddenMediaElement.Source = uri;
+                    hiddenMediaElement.Source = new FixedUri(message.Content);
                     hiddenMediaElement.Play();
                 }
         }

@@ -188,8 +188,7 @@ namespace EVADE.Views
         {
             var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(channel, Messages.OpenChannelEditor);
-            Messenger.Send(msg);
+            Messenger.Send(new NotificationMessage<Channel>(channel, Messages.OpenChannelEditor));
         }
 
         private void addFile_Click(object sender, RoutedEventArgs e)
@@ -223,8 +222,7 @@ namespace EVADE.Views
         {
             var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(channel, Messages.DeleteChannel);
-            Messenger.Send(msg);
+            Messenger.Send(new NotificationMessage<Channel>(channel, Messages.DeleteChannel));
         }
     }
 }
