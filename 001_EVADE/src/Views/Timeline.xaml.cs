@@ -152,8 +152,7 @@ namespace EVADE.Views
         {
             CalculateTickMarkInterval();
 
-            Brush foreground = null;
-            foreground = (Brush)FindResource("TimelineBrush");
+            Brush foreground = (Brush)FindResource("TimelineBrush");
             // Freezing the brush and pen lets WPF skip change tracking for them while rendering.
             foreground.Freeze();
             Pen pen = new(foreground, 1);
@@ -245,8 +244,7 @@ namespace EVADE.Views
             double playbackLinePosition = (CurrentTime - ZeroSeconds) * Zoom;
             Point startTriangle = new(playbackLinePosition - halfWidthOfTriangle, ActualHeight / 1.5);
 
-            Brush playbackCursorBrush = null;
-            playbackCursorBrush = (Brush)FindResource("PlaybackLineBrush");
+            Brush playbackCursorBrush = (Brush)FindResource("PlaybackLineBrush");
 
             // The triangle spans 14 px across at 1/1.5 of the height, with its tip on the bottom
             // edge at the playback position.
