@@ -109,18 +109,18 @@ namespace EVADE.Views
             // constructor.
             var playbackLineAdorner = new PlaybackLineAdorner(channelDisplay);
             playbackLineAdorner.DataContext = ProjectEditorViewModel;
-            var binding = new Binding("MainViewModel.PlaybackViewModel.CurrentTimeInSeconds");
+            var currentTimeBinding = new Binding("MainViewModel.PlaybackViewModel.CurrentTimeInSeconds");
             // TwoWay lets the adorner write the current time back to the playback view model, as
             // well as follow it.
-            binding.Mode = BindingMode.TwoWay;
+            currentTimeBinding.Mode = BindingMode.TwoWay;
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.TotalSecondsProperty,
-                binding);
-            var binding2 = new Binding("MainViewModel.CurrentProject.EditorZoom");
+                currentTimeBinding);
+            var zoomBinding = new Binding("MainViewModel.CurrentProject.EditorZoom");
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.ZoomProperty,
-                binding2);
-            var binding3 = new Binding("MainViewModel.PlaybackViewModel.ZeroTime.TotalSeconds");
+                zoomBinding);
+            var zeroSecondsBinding = new Binding("MainViewModel.PlaybackViewModel.ZeroTime.TotalSeconds");
             playbackLineAdorner.SetBinding(PlaybackLineAdorner.ZeroSecondsProperty,
-                binding3);
+                zeroSecondsBinding);
             AdornerLayer.GetAdornerLayer(channelDisplay).Add(playbackLineAdorner);
         }
 
@@ -171,14 +171,14 @@ namespace EVADE.Views
             }
             else if (message.Notification == Messages.AddLogFileToChannel)
             {
-                LogFileImportShell importer = new LogFileImportShell();
-                importer.Owner = Window.GetWindow(this);
-                importer.ShowDialog();
+                LogFileImportShell importLogFileShell = new LogFileImportShell();
+                importLogFileShell.Owner = Window.GetWindow(this);
+                importLogFileShell.ShowDialog();
                 // A null LogFileDetails means the import was cancelled, and the requester gets no
                 // callback.
-                if (importer.LogFileDetails != null)
+                if (importLogFileShell.LogFileDetails != null)
                 {
-                    message.Execute(importer.LogFileDetails);
+                    message.Execute(importLogFileShell.LogFileDetails);
                 }
             }
             else if (message.Notification == Messages.LocateMissingSegmentFile)

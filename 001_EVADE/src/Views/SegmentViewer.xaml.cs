@@ -63,7 +63,7 @@ namespace EVADE.Views
         /// Static, so every SegmentViewer instance shares a single selected border. Selecting a
         /// segment in one viewer suppresses hover colouring for that border everywhere.
         /// </summary>
-        private static Border? _selectedElement;
+        private static Border _selectedElement;
         private bool _dragging;
         private Point _initMousePositionInBorder;
 
@@ -186,18 +186,17 @@ namespace EVADE.Views
 
         private void editChannel_Click(object sender, RoutedEventArgs e)
         {
-            var project = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
+            var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(project, Messages.OpenChannelEditor);
-            Messenger.Send(msg);
+            Messenger.Send(new NotificationMessage<Channel>(channel, Messages.OpenChannelEditor));
         }
 
         private void addFile_Click(object sender, RoutedEventArgs e)
         {
             var channel = (((FrameworkElement)sender).DataContext as Segment)?.Channel;
 
-            var project = Ioc.Default.GetService<ProjectEditorViewModel>();
-            project.AddSegment(channel);
+            var projectEditor = Ioc.Default.GetService<ProjectEditorViewModel>();
+            projectEditor.AddSegment(channel);
         }
 
         private void removeSegment_Click(object sender, RoutedEventArgs e)
@@ -221,10 +220,9 @@ namespace EVADE.Views
 
         private void deleteChannel_Click(object sender, RoutedEventArgs e)
         {
-            var project = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
+            var channel = (((FrameworkElement)sender)?.DataContext as Segment)?.Channel;
 
-            NotificationMessage<Channel> msg = new NotificationMessage<Channel>(project, Messages.DeleteChannel);
-            Messenger.Send(msg);
+            Messenger.Send(new NotificationMessage<Channel>(channel, Messages.DeleteChannel));
         }
     }
 }

@@ -101,7 +101,7 @@ namespace EVADE.Views
             locator.Playback.PropertyChanged += Playback_PropertyChanged;
         }
 
-        private void Playback_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Playback_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(PlaybackViewModel.ElapsedTime))
                 scrollIntoView();
@@ -152,8 +152,7 @@ namespace EVADE.Views
         {
             CalculateTickMarkInterval();
 
-            Brush foreground = null;
-            foreground = (Brush)FindResource("TimelineBrush");
+            Brush foreground = (Brush)FindResource("TimelineBrush");
             // Freezing the brush and pen lets WPF skip change tracking for them while rendering.
             foreground.Freeze();
             Pen pen = new(foreground, 1);
@@ -245,8 +244,7 @@ namespace EVADE.Views
             double playbackLinePosition = (CurrentTime - ZeroSeconds) * Zoom;
             Point startTriangle = new(playbackLinePosition - halfWidthOfTriangle, ActualHeight / 1.5);
 
-            Brush playbackCursorBrush = null;
-            playbackCursorBrush = (Brush)FindResource("PlaybackLineBrush");
+            Brush playbackCursorBrush = (Brush)FindResource("PlaybackLineBrush");
 
             // The triangle spans 14 px across at 1/1.5 of the height, with its tip on the bottom
             // edge at the playback position.
@@ -374,7 +372,7 @@ namespace EVADE.Views
                 zoom = 0;
             }
 
-            return new Thickness(System.Convert.ToDouble((segmentOffset + projectStart) * zoom), 0, 0, 0);
+            return new Thickness((segmentOffset + projectStart) * zoom, 0, 0, 0);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
