@@ -80,8 +80,7 @@ namespace EVADE.Messaging
         public static string SelectDirectory = Guid.NewGuid().ToString();
         public static string SelectFile = Guid.NewGuid().ToString();
         /// <summary>
-        /// Sync requests presumably carry a SyncParameters payload, with a target time and a
-        /// tolerance.
+        /// Sync requests carry a SyncParameters payload, with a target time and a tolerance.
         /// </summary>
         public static string SyncRequested = Guid.NewGuid().ToString();
         public static string ThresholdsChanged = Guid.NewGuid().ToString();

@@ -931,8 +931,8 @@ namespace EVADE.ViewModel
                 }
             }
 
-            // Forces a collection after dropping every window view model, presumably to release
-            // large channel data held by the old views.
+            // Forces a collection after dropping every window view model, to release large channel
+            // data held by the old views.
             GC.Collect();
         }
 

@@ -9,7 +9,7 @@ using EVADE.ViewModel;
 namespace EVADE.Views
 {
     /// <summary>
-    /// Interaction logic for bookmarkgeneration.xaml
+    /// Interaction logic for BookmarkGeneration.xaml
     /// </summary>
     public partial class BookmarkGeneration : Window
     {
